@@ -1,0 +1,113 @@
+using Newtonsoft.Json;
+using System.Collections.Generic;
+using System;
+using Xamarin.Essentials;
+using System.Threading.Tasks;
+using System.Net.Http;
+using static LANTADEX.Instance;
+using System.Net;
+using System.Data;
+
+
+public class clsResult
+{
+    public bool Successed { get; set; }
+    public string Message { get; set; }
+
+    [JsonProperty(PropertyName = "Result")]
+    public Object Items { get; set; }
+
+    public static async Task<clsResult> Object(LANTADEX.enUrlCommand iud)
+    {
+        clsResult r = await Object(iud, string.Empty);
+        return r;
+    }
+
+    public static async Task<clsResult> Object(LANTADEX.enUrlCommand iud, string p)
+    {
+        clsResult r = await Object(iud, p, new Dictionary<string, string>());
+        return r;
+    }
+
+    public static async Task<clsResult> Object(LANTADEX.enUrlCommand iud, string p, Dictionary<string, string> x)
+    {
+
+        NetworkAccess current = Connectivity.NetworkAccess;
+
+        if (current == NetworkAccess.Internet)
+        {
+        }
+        else
+        {
+            clsResult R = new clsResult();
+            R.Successed = false;
+            R.Message = $"ვერ ხერხდება სერვერთან დაკავშირება.{Environment.NewLine}გადაამოწმეთ ინტერნეტ-კავშირი!";
+            return R;
+        }
+
+        if (x == null) x = new Dictionary<string, string>();
+
+        x.Add("AppID", LANTADEX.Instance.AppID());
+
+        string url = string.Format(ServiceUrl(), TaxID, IMEI, (int)iud, p);
+        HttpClient Client = new HttpClient();
+        HttpContent con = new FormUrlEncodedContent(x);
+        var responce = Client.PostAsync(url, con);
+        var result = responce.Result.Content.ReadAsStringAsync();
+
+        string errorMessage = string.Empty;
+
+
+        switch (responce.Result.StatusCode)
+        {
+            case HttpStatusCode.OK:
+                break;
+            case HttpStatusCode.NotFound:
+                errorMessage = "ვერ მოხერხდა სერვერთან დაკავშირება.";
+                break;
+            default:
+                errorMessage = "სერვერთან დაკავშრების დროს დაფიქსირდა გაურკვეველი ტიპის შეცდომა.";
+                break;
+        }
+
+        if (!string.IsNullOrEmpty(errorMessage))
+        {
+            errorMessage = errorMessage + System.Environment.NewLine + "გთხოვთ მიმართოთ თქვენი კომპანიის ტექნიკური დახმარების ჯგუფს.";
+
+            errorMessage += Environment.NewLine;
+            errorMessage = errorMessage + Environment.NewLine + "Status: " + ((int)responce.Result.StatusCode).ToString() + " " + responce.Result.StatusCode.ToString();
+
+            return new clsResult() { Message = errorMessage };
+        }
+
+        return JsonConvert.DeserializeObject<clsResult>(result.Result);
+    }
+
+    public override string ToString()
+    {
+        return $"Successed: {Successed}{Environment.NewLine}Message: {Message}{Environment.NewLine}Result: {Items}";
+    }
+
+   
+    public DataTable Table
+    {
+        get
+        {
+            return JsonConvert.DeserializeObject<DataTable>(Items.ToString());
+        }
+
+    }
+
+    public string Value(string fieldName)
+    {
+        try
+        {
+            return Table.Rows[0][fieldName].ToString();
+        }
+        catch
+        {
+            return string.Empty;
+        }
+    }
+
+}
