@@ -1,5 +1,4 @@
 using LANTADEX.Classes;
-using LANTADEX.Pages.LocalPopUps;
 using Rg.Plugins.Popup.Extensions;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,3 @@
-using LANTADEX.Config;
-using LANTADEX.Library;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

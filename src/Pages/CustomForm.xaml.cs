@@ -1,4 +1,4 @@
-using LANTADEX.Classes.MyForms;
+using static LANTADEX.Classes.MyForms;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,10 +1,9 @@
 using System;
 using LANTADEX.Classes;
-using LANTADEX.Controllers;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using LANTADEX.Classes.MyBuyPoints;
+using static LANTADEX.Classes.MyBuyPoints;
 
 namespace LANTADEX.Pages
 {

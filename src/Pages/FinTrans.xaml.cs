@@ -8,7 +8,6 @@ namespace LANTADEX.Pages
     using Xamarin.Essentials;
     using Xamarin.Forms;
 
-    [Xamarin.Forms.Xaml.XamlFilePathAttribute("Pages\\FinTrans.xaml")]
     [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class FinTrans : global::Xamarin.Forms.ContentPage
     {

@@ -67,7 +67,7 @@ namespace LANTADEX.Pages
         Decimal Price(int priceID, Classes.MyGoods.Item g)
         {
             Decimal p = 0;
-            foreach (var t in App.Instance.xPrices)
+            foreach (var t in Instance.xPrices)
             {
                 if (t.GoodsID == g.GoodsID && t.TypeID == priceID)
                 {
@@ -103,9 +103,9 @@ namespace LANTADEX.Pages
             // Quantities and prices already on the document are copied into goodsList before
             // filtering, so earlier choices reappear. The entry is replaced by a clone, so the
             // document's own objects are not shared with this page.
-            if (App.Instance.DocGoods != null)
+            if (Instance.DocGoods != null)
             {
-                foreach (Classes.MyGoods.Item g in App.Instance.DocGoods)
+                foreach (Classes.MyGoods.Item g in Instance.DocGoods)
                 {
                     RefreshListByDocGoods(g);
                 }
@@ -146,7 +146,7 @@ namespace LANTADEX.Pages
             // Clearing the search fires TextChanged, which reloads the unfiltered list.
             if (showList.Count==1 & !string.IsNullOrEmpty(filter))
             {
-                await App.Instance.Show(filter.Equals(showList[0].BarCode).ToString());
+                await Instance.Show(filter.Equals(showList[0].BarCode).ToString());
                 if (filter.Equals(showList[0].BarCode))
                 {
                     ListViewG.SelectedItem = showList[0];
@@ -237,7 +237,7 @@ namespace LANTADEX.Pages
             }
             catch (Exception ex)
             {
-                await App.Instance.Error(ex);
+                await Instance.Error(ex);
             }
         }
 
@@ -247,18 +247,18 @@ namespace LANTADEX.Pages
             {
                 // The document list is rebuilt from scratch, keeping only items with a positive
                 // quantity.
-                App.Instance.DocGoods = new List<Classes.MyGoods.Item>();
+                Instance.DocGoods = new List<Classes.MyGoods.Item>();
                 foreach (Classes.MyGoods.Item g in goodsList)
                 {
                     if (g.QuantityR > 0)
-                        App.Instance.DocGoods.Add(g);
+                        Instance.DocGoods.Add(g);
                 }
 
                 await Navigation.PopModalAsync();
             }
             catch (Exception ex)
             {
-                await App.Instance.Error(ex);
+                await Instance.Error(ex);
             }
         }
 
@@ -284,14 +284,14 @@ namespace LANTADEX.Pages
             // Types other than Sale, Order and Return leave listFrom null.
             switch (DocType)
             {
-                case enDocType.Sale: listFrom = App.Instance.xGoods106; break;
-                case enDocType.Order: listFrom = App.Instance.xGoods107; break;
-                case enDocType.Return: listFrom = App.Instance.xGoods108; break;
+                case enDocType.Sale: listFrom = Instance.xGoods106; break;
+                case enDocType.Order: listFrom = Instance.xGoods107; break;
+                case enDocType.Return: listFrom = Instance.xGoods108; break;
             }
 
             if (DocType == enDocType.Sale)
             {
-                if (App.Instance.UserType == enUserType.Operator)
+                if (Instance.UserType == enUserType.Operator)
                 {
 
                     // Sale operators load their goods from the server with "109" instead of the
@@ -300,7 +300,7 @@ namespace LANTADEX.Pages
 
                     if (!R.Successed)
                     {
-                        await App.Instance.Error(R.Message);
+                        await Instance.Error(R.Message);
                         return;
                     }
 
@@ -311,7 +311,7 @@ namespace LANTADEX.Pages
             goodsList = new List<Classes.MyGoods.Item>();
             // A PriceListID of 0 keeps the prices from the source list and skips the price-list
             // lookup.
-            int priceID = Convert.ToInt32(App.Instance.SelectedBuyPoint.PriceListID);
+            int priceID = Convert.ToInt32(Instance.SelectedBuyPoint.PriceListID);
             foreach (Classes.MyGoods.Item g in listFrom)
             {
                 // Each item is cloned, so changing prices or quantities here does not touch the
@@ -344,7 +344,7 @@ namespace LANTADEX.Pages
         private void popQuantity_Completed(object sender, EventArgs e)
         {
             // When price editing is not allowed, Enter on quantity closes the editor directly.
-            if (App.Instance.User.EditPrice)
+            if (Instance.User.EditPrice)
             {
                 popPrice.Focus();
             }
@@ -404,7 +404,7 @@ namespace LANTADEX.Pages
             // "2.50" and 1.234567 stays "1.234567".
             popPrice.Text = q.Price.ToString("0.00####");
             popQuantity.Text = q.QuantityR.ToString();
-            popPrice.IsEnabled = App.Instance.User.EditPrice;
+            popPrice.IsEnabled = Instance.User.EditPrice;
             // A zero quantity is shown empty, so typed digits are not appended to "0".
             if (q.QuantityR == 0)
                 popQuantity.Text = string.Empty;

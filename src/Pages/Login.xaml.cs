@@ -3,14 +3,10 @@ using System.Net;
 using LANTADEX.Classes;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using LANTADEX.client;
 using System.Threading.Tasks;
-using LANTADEX.Services;
 using Newtonsoft.Json.Linq;
 using Plugin.FirebasePushNotification;
 using Newtonsoft.Json;
-using TempConverter.Models;
-using LANTADEX.Models;
 
 namespace LANTADEX.Pages
 {
@@ -27,7 +23,6 @@ namespace LANTADEX.Pages
             AppPublished.Text = Instance.AppPublished();
             NavigationPage.SetHasNavigationBar(this, false);
 
-            TaxID.Text = Instance.PropRead("TaxID");
             string imeiText = string.Empty;
             imeiText = ImeiRead();
 
@@ -49,6 +44,7 @@ namespace LANTADEX.Pages
                 Instance.ServiceDomain = serviceUrl;
                 linkServiceUrl.Text = ServiceHost(Instance.ServiceDomain);
             }
+            TaxID.Text = Instance.PropRead("TaxID");
             /************  Tap - 7ჯერ IMEI-ის შეცვლა  ********************/
             TapLogo.Tapped += (s, e) =>
             {

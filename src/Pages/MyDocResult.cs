@@ -1,4 +1,3 @@
-using LANTADEX.BaseLANTADEX;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using Xamarin.Forms;

@@ -1,9 +1,5 @@
 using LANTADEX.Classes;
-using LANTADEX.Classes.Dialogs;
-using LANTADEX.Classes.MyChat;
-using LANTADEX.Classes.MyDocs;
-using LANTADEX.Classes.MyForms;
-using LANTADEX.Classes.MyPages;
+using static LANTADEX.Classes.MyForms;
 using LANTADEX.Classes.MyUserDefinition;
 using System;
 using System.Management;
@@ -168,7 +164,7 @@ namespace LANTADEX.Pages
         }
         private async void btnChat_Clicked(object sender, EventArgs e)
         {
-            Classes.MyChat.ChatMembers p = new Classes.MyChat.ChatMembers();
+            ChatMembers p = new ChatMembers();
             await Navigation.PushAsync(p);
 
         }

@@ -5,7 +5,6 @@ using Rg.Plugins.Popup.Extensions;
 
 using Xamarin.Forms;
 
-using LANTADEX.WebServices;
 
 namespace LANTADEX.Popups
 {
