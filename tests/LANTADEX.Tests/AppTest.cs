@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using LANTADEX;
+using Phone;
+using Server;
+using Xamarin.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Each test gets a fresh server stand-in (its seed data) and starts the app in the phone
+/// stand-in, pointed at that server through the app's UserServiceUrl setting.
+/// </summary>
+public abstract class AppTest : IDisposable
+{
+    protected readonly CompanyServer Server;
+    protected PhoneHost Phone;
+
+    protected AppTest()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        Server = CompanyServer.Start(port);
+    }
+
+    /// <summary>A handler that threw would have ended the app on a phone.</summary>
+    public void Dispose()
+    {
+        Server.Dispose();
+        if (Phone == null) return;
+        var errors = Phone.Run(() => { var e = Phone.Ui.Errors.ToList(); Phone.Ui.Errors.Clear(); return e; });
+        Assert.Empty(errors);
+    }
+
+    protected Page StartApp(Dictionary<string, object> saved = null)
+    {
+        saved = saved ?? new Dictionary<string, object>();
+        saved["UserServiceUrl"] = Server.Url;
+        Phone = PhoneHost.Start(() => new App(), saved);
+        return Phone.CurrentPage;
+    }
+
+    /// <summary>Logs in through the Login page and returns the start menu.</summary>
+    protected Page LogIn(string taxID = "000000000")
+    {
+        var login = StartApp();
+        Phone.Run(() => Get<Entry>(login, "TaxID").Text = taxID);
+        Click(login, "btnLogin");
+        return WaitFor<LANTADEX.Pages.StartMenu>();
+    }
+
+    protected T Get<T>(Element page, string name) => Phone.Run(() => page.FindByName<T>(name));
+
+    protected void Click(Element page, string button) => Phone.Run(() => page.FindByName<Button>(button).SendClicked());
+
+    protected T WaitFor<T>() where T : Page => (T)Phone.WaitFor(() => Phone.CurrentPage as T);
+
+    protected string LastDialog => Phone.Run(() => Phone.Dialogs.LastOrDefault());
+
+    protected string WaitForDialog(string part) => Phone.WaitFor(() => Phone.Dialogs.FirstOrDefault(d => d.Contains(part)));
+}
