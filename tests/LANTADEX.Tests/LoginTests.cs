@@ -23,7 +23,7 @@ public class LoginTests : AppTest
         Assert.Equal(3, Instance.xGoods107.Count);
         Assert.Equal(3, Instance.xGoods108.Count);
         Assert.Equal(4, Instance.xPrices.Count);
-        Assert.Equal(3, Instance.xForms.Count);
+        Assert.Equal(5, Instance.xForms.Count);
         Assert.Equal("000000000", Phone.App.Properties["TaxID"]);
         Assert.Equal("304", Phone.App.Properties["IMEI"]);
     }
