@@ -22,6 +22,7 @@ namespace LANTADEX.Pages
         }
         async void BtnSave_Clicked(object sender, EventArgs e)
         {
+            if (!Validate()) return;
             // The VAT status sent on save comes from a fresh lookup of the tax number, not from
             // the isPayer box, so the box text never reaches the backend.
             clsResult Ro = clsResult.Object(enUrlCommand.GetNameFromRs,TaxID.Text).Result;

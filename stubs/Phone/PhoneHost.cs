@@ -150,6 +150,7 @@ namespace Phone
         private void Enable(Page page)
         {
             page.IsPlatformEnabled = true;
+            HookFocus(page);
             foreach (var child in ((IElementController)page).LogicalChildren.OfType<Page>()) Enable(child);
             if (page is NavigationPage nav && !hooked.Contains(nav))
             {
@@ -169,5 +170,29 @@ namespace Phone
         }
 
         private readonly HashSet<NavigationPage> hooked = new HashSet<NavigationPage>();
+
+        private static readonly HashSet<Element> focusHooked = new HashSet<Element>();
+        private static VisualElement focused;
+
+        /// <summary>Focus moves as on a phone: one element at a time, the one whose Focus() was called.</summary>
+        private static void HookFocus(Page page)
+        {
+            if (!focusHooked.Add(page)) return;
+            page.DescendantAdded += (s, e) => HookFocusOf(e.Element);
+            HookFocusOf(page);
+        }
+
+        private static void HookFocusOf(Element element)
+        {
+            foreach (var child in ((IElementController)element).LogicalChildren) HookFocusOf(child);
+            if (!(element is VisualElement visual) || !focusHooked.Add(visual)) return;
+            visual.FocusChangeRequested += (s, e) =>
+            {
+                if (e.Focus && focused != visual) focused?.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+                visual.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, e.Focus);
+                focused = e.Focus ? visual : null;
+                e.Result = true;
+            };
+        }
     }
 }

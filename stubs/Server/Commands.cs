@@ -22,6 +22,7 @@ namespace Server
                 .Select(g => new JObject { ["GoodsID"] = g["GoodsID"], ["GoodsAccID"] = g["GoodsAccID"], ["GroupID"] = g["GroupID"], ["BarCode"] = g["BarCode"], ["GoodsName"] = g["GoodsName"], ["GroupName"] = g["GroupName"], ["UnitName"] = g["UnitName"], ["Price"] = g["Price"] }));
             commands[enUrlCommand.Price] = r => Rows(Table("Prices"));
             commands[enUrlCommand.CustomForm] = CustomForm;
+            RegisterDocuments();
         }
 
         private JArray LogIn(Request r)

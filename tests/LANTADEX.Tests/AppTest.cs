@@ -55,6 +55,21 @@ public abstract class AppTest : IDisposable
         return WaitFor<LANTADEX.Pages.StartMenu>();
     }
 
+    /// <summary>Taps the row that shows the item.</summary>
+    protected void Tap(ListView list, object item) => Phone.Run(() => list.NotifyRowTapped(list.ItemsSource.Cast<object>().ToList().IndexOf(item), null));
+
+    /// <summary>Long-presses the row that shows the item and picks the context menu entry.</summary>
+    protected void Menu(ListView list, object item, string entry) => Phone.Run(() =>
+    {
+        var cell = (Cell)list.ItemTemplate.CreateContent();
+        cell.BindingContext = item;
+        ((IMenuItemController)cell.ContextActions.First(m => m.Text == entry)).Activate();
+    });
+
+    protected void Toolbar(Page page, string text) => Phone.Run(() => ((IMenuItemController)page.ToolbarItems.First(t => t.Text == text)).Activate());
+
+    protected List<T> Rows<T>(Element page, string list) => Phone.Run(() => Get<ListView>(page, list).ItemsSource.Cast<T>().ToList());
+
     protected T Get<T>(Element page, string name) => Phone.Run(() => page.FindByName<T>(name));
 
     protected void Click(Element page, string button) => Phone.Run(() => page.FindByName<Button>(button).SendClicked());
