@@ -23,6 +23,7 @@ namespace Server
             commands[enUrlCommand.Price] = r => Rows(Table("Prices"));
             commands[enUrlCommand.CustomForm] = CustomForm;
             RegisterDocuments();
+            RegisterLists();
         }
 
         private JArray LogIn(Request r)

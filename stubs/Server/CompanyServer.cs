@@ -30,6 +30,13 @@ namespace Server
         public CompanyServer(string seedFile, int port)
         {
             Data = JObject.Parse(File.ReadAllText(seedFile));
+            // Seed rows are dated relative to the day the server starts.
+            foreach (var (table, field) in new[] { ("Documents", "FormDate"), ("WayBills", "BEGIN_DATE") })
+                foreach (JObject row in Table(table))
+                {
+                    row[field] = DateTime.Today.AddDays(-(int)row["DaysAgo"]).AddHours(9);
+                    row.Remove("DaysAgo");
+                }
             Url = $"http://127.0.0.1:{port}/v007/api.ashx";
             listener.Prefixes.Add($"http://127.0.0.1:{port}/");
             Register();

@@ -55,6 +55,53 @@ public abstract class AppTest : IDisposable
         return WaitFor<LANTADEX.Pages.StartMenu>();
     }
 
+    protected LANTADEX.Pages.Document Open(Page menu, string button)
+    {
+        Click(menu, button);
+        return WaitFor<LANTADEX.Pages.Document>();
+    }
+
+    protected void PickBuyPoint(LANTADEX.Pages.Document doc, string search)
+    {
+        Tap(Get<ListView>(doc, "ListViewB"), Rows<object>(doc, "ListViewB")[0]);
+        var points = WaitFor<LANTADEX.Pages.BuyPoints>();
+        Phone.Run(() => Get<SearchBar>(points, "Search").Text = search);
+        Tap(Get<ListView>(points, "ListViewB"), Rows<object>(points, "ListViewB").Single());
+        Phone.WaitFor(() => Phone.CurrentPage == doc);
+    }
+
+    /// <summary>Picks each goods by its barcode, types the quantity and, where given, the price.</summary>
+    protected LANTADEX.Pages.Goods PickGoods(LANTADEX.Pages.Document doc, params (string barCode, string quantity, string price)[] lines)
+    {
+        Toolbar(doc, "საქონელი");
+        var goods = WaitFor<LANTADEX.Pages.Goods>();
+        foreach (var line in lines)
+        {
+            Tap(Get<ListView>(goods, "ListViewG"), Rows<LANTADEX.Classes.MyGoods.Item>(goods, "ListViewG").First(g => g.BarCode == line.barCode));
+            Phone.Run(() =>
+            {
+                Get<Entry>(goods, "popQuantity").Text = line.quantity;
+                Get<Entry>(goods, "popQuantity").SendCompleted();
+                if (line.price != null) Get<Entry>(goods, "popPrice").Text = line.price;
+                Get<Button>(goods, "popCheck").SendClicked();
+            });
+        }
+        return goods;
+    }
+
+    protected void Finish(LANTADEX.Pages.Goods goods, LANTADEX.Pages.Document doc)
+    {
+        Click(goods, "btnSave");
+        Phone.WaitFor(() => Phone.CurrentPage == doc);
+    }
+
+    /// <summary>Shows the camera an EAN-13 barcode, as the scanner view's camera would.</summary>
+    protected void Scan(ZXing.Net.Mobile.Forms.ZXingScannerView scanner, string code)
+    {
+        var image = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.EAN_13, Options = { Width = 300, Height = 120 } }.Write(code);
+        scanner.ProcessFrame(image.Pixels, image.Width, image.Height);
+    }
+
     /// <summary>Taps the row that shows the item.</summary>
     protected void Tap(ListView list, object item) => Phone.Run(() => list.NotifyRowTapped(list.ItemsSource.Cast<object>().ToList().IndexOf(item), null));
 

@@ -10,47 +10,8 @@ using Xunit;
 
 public class DocumentTests : AppTest
 {
-    Document Open(Page menu, string button)
-    {
-        Click(menu, button);
-        return WaitFor<Document>();
-    }
-
-    void PickBuyPoint(Document doc, string search)
-    {
-        Tap(Get<ListView>(doc, "ListViewB"), Rows<object>(doc, "ListViewB")[0]);
-        var points = WaitFor<BuyPoints>();
-        Phone.Run(() => Get<SearchBar>(points, "Search").Text = search);
-        Tap(Get<ListView>(points, "ListViewB"), Rows<object>(points, "ListViewB").Single());
-        Phone.WaitFor(() => Phone.CurrentPage == doc);
-    }
-
-    /// <summary>Picks each goods by its barcode, types the quantity and, where given, the price.</summary>
-    Goods PickGoods(Document doc, params (string barCode, string quantity, string price)[] lines)
-    {
-        Toolbar(doc, "საქონელი");
-        var goods = WaitFor<Goods>();
-        foreach (var line in lines)
-        {
-            Tap(Get<ListView>(goods, "ListViewG"), Rows<MyGoods.Item>(goods, "ListViewG").First(g => g.BarCode == line.barCode));
-            Phone.Run(() =>
-            {
-                Get<Entry>(goods, "popQuantity").Text = line.quantity;
-                Get<Entry>(goods, "popQuantity").SendCompleted();
-                if (line.price != null) Get<Entry>(goods, "popPrice").Text = line.price;
-                Get<Button>(goods, "popCheck").SendClicked();
-            });
-        }
-        return goods;
-    }
-
-    void Finish(Goods goods, Document doc)
-    {
-        Click(goods, "btnSave");
-        Phone.WaitFor(() => Phone.CurrentPage == doc);
-    }
-
-    JObject SavedDocument(int n = 0) => (JObject)Server.Data["Documents"][n];
+    /// <summary>The n-th document saved by the test (the seed data holds one of type 114).</summary>
+    JObject SavedDocument(int n = 0) => (JObject)Server.Data["Documents"].Where(d => (int)d["DocTypeID"] != 114).ElementAt(n);
 
     [Fact]
     public void AgentsSaleIsStoredWithItsNumberAndMarksTheBuyPointVisited()
@@ -61,7 +22,7 @@ public class DocumentTests : AppTest
         WaitForDialog("საქონელი არ არის შერჩეული");
 
         PickBuyPoint(doc, "ნიკორა");
-        var goods = PickGoods(doc, ("4860001000011", "3", "1.6"), ("4860001000028", "2", null));
+        var goods = PickGoods(doc, ("4860001000012", "3", "1.6"), ("4860001000029", "2", null));
         Assert.Equal("2", Get<Span>(goods, "footerCount").Text);
         Assert.Equal("8.60", Get<Span>(goods, "footerTotal").Text);
         Phone.Run(() => Get<Picker>(goods, "GoodsGroup").SelectedItem = "ცომეული");
@@ -76,7 +37,7 @@ public class DocumentTests : AppTest
         Phone.Run(() => Get<Entry>(doc, "iNote").Text = "კარებთან");
         Click(doc, "btnSave");
 
-        Assert.Contains("დოკუმენტი დარეგისტრირდა წარმატებით" + Environment.NewLine + "No: 000001", WaitForDialog("No:"));
+        Assert.Contains("დოკუმენტი დარეგისტრირდა წარმატებით" + Environment.NewLine + "No: 000002", WaitForDialog("No:"));
         Phone.WaitFor(() => Phone.CurrentPage == menu);
         var saved = SavedDocument();
         Assert.Equal(1, (int)saved["DocTypeID"]);
@@ -96,7 +57,7 @@ public class DocumentTests : AppTest
         Phone.Run(() => Instance.DocGoods = Instance.xGoods108.Take(1).Select(g => { var c = g.Clone; c.QuantityR = 1; return c; }).ToList());
         Click(doc, "btnSave");
         WaitForDialog("სავაჭრო წერტილი არ არის მითითებული");
-        Assert.Empty(Server.Data["Documents"]);
+        Assert.Single(Server.Data["Documents"]);
     }
 
     [Fact]
@@ -106,7 +67,7 @@ public class DocumentTests : AppTest
         var doc = Open(menu, "btnOrder");
         Assert.Equal(DateTime.Today.AddDays(1), Get<DatePicker>(doc, "Delivery").Date);
         PickBuyPoint(doc, "გუდვილი");
-        Finish(PickGoods(doc, ("4860001000035", "4", null)), doc);
+        Finish(PickGoods(doc, ("4860001000036", "4", null)), doc);
         Click(doc, "btnSave");
         Phone.WaitFor(() => Phone.CurrentPage == menu);
         Assert.Equal(2, (int)SavedDocument()["DocTypeID"]);
@@ -115,7 +76,7 @@ public class DocumentTests : AppTest
 
         doc = Open(menu, "btnReturn");
         PickBuyPoint(doc, "B003");
-        Finish(PickGoods(doc, ("4860001000042", "1", null)), doc);
+        Finish(PickGoods(doc, ("4860001000043", "1", null)), doc);
         Phone.Run(() => Get<Picker>(doc, "ReturnReason").SelectedIndex = 1);
         Click(doc, "btnSave");
         Phone.WaitFor(() => Phone.CurrentPage == menu);
@@ -147,7 +108,7 @@ public class DocumentTests : AppTest
         var doc = Open(menu, "btnSale");
         Assert.True(Get<DatePicker>(doc, "Delivery").IsVisible);
         PickBuyPoint(doc, "ნიკორა");
-        var goods = PickGoods(doc, ("4860001000042", "5", null));
+        var goods = PickGoods(doc, ("4860001000043", "5", null));
         Assert.Contains(Rows<MyGoods.Item>(goods, "ListViewG"), g => g.GoodsName == "პური შოთი");
         Finish(goods, doc);
 
@@ -175,7 +136,7 @@ public class DocumentTests : AppTest
         var menu = LogIn();
         var doc = Open(menu, "btnSale");
         PickBuyPoint(doc, "გუდვილი");
-        Finish(PickGoods(doc, ("4860001000011", "2", null), ("4860001000028", "1", null)), doc);
+        Finish(PickGoods(doc, ("4860001000012", "2", null), ("4860001000029", "1", null)), doc);
         Assert.Equal("4.90", Get<Span>(doc, "footerTotal").Text);
 
         Phone.Answer(true);
