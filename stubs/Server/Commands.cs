@@ -24,6 +24,7 @@ namespace Server
             commands[enUrlCommand.CustomForm] = CustomForm;
             RegisterDocuments();
             RegisterLists();
+            RegisterPersonal();
         }
 
         private JArray LogIn(Request r)

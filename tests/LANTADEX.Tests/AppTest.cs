@@ -102,6 +102,9 @@ public abstract class AppTest : IDisposable
         scanner.ProcessFrame(image.Pixels, image.Width, image.Height);
     }
 
+    protected static IEnumerable<Element> Descendants(Element element)
+        => ((IElementController)element).LogicalChildren.SelectMany(child => new[] { child }.Concat(Descendants(child)));
+
     /// <summary>Taps the row that shows the item.</summary>
     protected void Tap(ListView list, object item) => Phone.Run(() => list.NotifyRowTapped(list.ItemsSource.Cast<object>().ToList().IndexOf(item), null));
 
