@@ -61,6 +61,7 @@ namespace LANTADEX.Popups
 
 				myFL.IsVisible = true;
 
+				firstHall = Instance.SelectedHall;
 				if (firstHall != null)
 				{
 					Caption.Text = firstHall.HallName;

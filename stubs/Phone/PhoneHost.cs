@@ -104,6 +104,19 @@ namespace Phone
             return page;
         }).Result;
 
+        /// <summary>
+        /// The phone's back button: closes the top popup (as the popup library does when the page
+        /// does not handle it), else the top modal page, else goes back in the main page.
+        /// </summary>
+        public void Back() => Run(() =>
+        {
+            var popup = PopupNavigation.PopupStack.LastOrDefault();
+            var modal = App.MainPage.Navigation.ModalStack.LastOrDefault();
+            if (popup != null) { if (!popup.SendBackButtonPressed()) PopupNavigation.PopAsync(); }
+            else if (modal != null) { if (!modal.SendBackButtonPressed()) App.MainPage.Navigation.PopModalAsync(); }
+            else App.MainPage.SendBackButtonPressed();
+        });
+
         /// <summary>Runs on the UI thread, as a tap does.</summary>
         public void Run(Action action) => ui.Invoke(action).Wait();
 

@@ -25,6 +25,7 @@ namespace Server
             RegisterDocuments();
             RegisterLists();
             RegisterPersonal();
+            RegisterRestaurant();
         }
 
         private JArray LogIn(Request r)

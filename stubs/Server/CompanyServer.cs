@@ -49,6 +49,7 @@ namespace Server
             port = port ?? (int)JObject.Parse(File.ReadAllText(Path.Combine(folder, "settings.json")))["Port"];
             var server = new CompanyServer(Path.Combine(folder, "seed.json"), port.Value);
             server.listener.Start();
+            server.StartPrinters();
             Task.Run(server.Listen);
             return server;
         }
@@ -62,7 +63,11 @@ namespace Server
             }
         }
 
-        public void Dispose() => listener.Close();
+        public void Dispose()
+        {
+            listener.Close();
+            printers.ForEach(p => p.Stop());
+        }
 
         private async Task Listen()
         {

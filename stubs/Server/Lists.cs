@@ -116,13 +116,13 @@ namespace Server
         }
 
         /// <summary>
-        /// All goods at the prices of the buy point's price list (the goods' own price where the
+        /// The goods on sale at the prices of the buy point's price list (the goods' own price where the
         /// list has none, or no buy point is chosen).
         /// </summary>
         private JArray PriceList(Request r)
         {
             int list = r.P == "0" ? 0 : (int)BuyPoint(int.Parse(r.P))["PriceListID"];
-            return Rows(Table("Goods").Select(g => new JObject
+            return Rows(Table("Goods").Where(g => g["Lists"].Values<int>().Contains(106)).Select(g => new JObject
             {
                 ["GoodsID"] = g["GoodsID"], ["BarCode"] = g["BarCode"], ["GoodsName"] = g["GoodsName"], ["GroupName"] = g["GroupName"], ["UnitName"] = g["UnitName"],
                 ["Price"] = Table("Prices").FirstOrDefault(p => (int)p["GoodsID"] == (int)g["GoodsID"] && (int)p["TypeID"] == list)?["Price"] ?? g["Price"],

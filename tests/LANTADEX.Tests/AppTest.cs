@@ -42,6 +42,12 @@ public abstract class AppTest : IDisposable
     {
         saved = saved ?? new Dictionary<string, object>();
         saved["UserServiceUrl"] = Server.Url;
+        // Each start is a new app process: nothing cached by an earlier one.
+        Instance.xHall = null;
+        Instance.SelectedHall = null;
+        Instance.xChatMembers = null;
+        Instance.xChatMessages = null;
+        Instance.MinimizedDocs = null;
         Phone = PhoneHost.Start(() => new App(), saved);
         return Phone.CurrentPage;
     }

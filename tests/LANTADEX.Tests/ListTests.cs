@@ -139,7 +139,7 @@ public class ListTests : AppTest
         Phone.Run(() => { bar.Text = "ბო"; bar.OnSearchButtonPressed(); });
         Assert.Null(Get<ListView>(search, "ListGoods").ItemsSource);
         Phone.Run(() => { bar.Text = "48600010"; bar.OnSearchButtonPressed(); });
-        Assert.Equal(4, Rows<MyGoodsList.Item>(search, "ListGoods").Count);
+        Assert.Equal(7, Rows<MyGoodsList.Item>(search, "ListGoods").Count);
         Phone.Run(() => { bar.Text = "ბორჯომი"; bar.OnSearchButtonPressed(); });
         Assert.Single(Rows<MyGoodsList.Item>(search, "ListGoods"));
         Assert.Same(search, Phone.CurrentPage);

@@ -111,7 +111,6 @@ public class PersonalTests : AppTest
     public void ChatShowsTheMessagesWithTheTappedMember()
     {
         var menu = LogIn();
-        Phone.Run(() => { Instance.xChatMembers = null; Instance.xChatMessages = null; });
         Click(menu, "btnChat");
         var members = WaitFor<ChatMembers>();
         Assert.Equal(new[] { "ოფისი", "საწყობი" }, Rows<MyChatMembers.Item>(members, "ListViewMembers").Select(m => m.ChatName));
