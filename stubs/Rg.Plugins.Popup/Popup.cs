@@ -26,11 +26,15 @@ namespace Rg.Plugins.Popup.Services
         public static event EventHandler<PopupPage> Pushed;
         public static event EventHandler<PopupPage> Popped;
 
-        public static Task PushAsync(PopupPage page)
+        /// <summary>
+        /// The platform shows a popup asynchronously (it animates it in), so the page joins the
+        /// stack once the caller has yielded; a pop meanwhile closes the popup that was on top.
+        /// </summary>
+        public static async Task PushAsync(PopupPage page)
         {
+            await Task.Yield();
             stack.Add(page);
             Pushed?.Invoke(null, page);
-            return Task.CompletedTask;
         }
 
         public static Task PopAsync()

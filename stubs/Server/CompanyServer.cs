@@ -90,6 +90,7 @@ namespace Server
             }
             catch (Exception ex)
             {
+                Console.Error.WriteLine(ex);
                 answer = Failure(ex.Message);
             }
             byte[] body = Encoding.UTF8.GetBytes(answer.ToString(Formatting.None));

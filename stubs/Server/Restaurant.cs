@@ -105,7 +105,7 @@ namespace Server
             {
                 if (OpenOrder((int)table["ID"]) != null) throw new RefusedException("მაგიდა დაკავებულია");
                 int id = Table("Orders").Select(o => (int)o["HeaderID"]).DefaultIfEmpty(0).Max() + 1;
-                order = new JObject { ["HeaderID"] = id, ["TaxID"] = r.TaxID, ["UserId"] = r.User["UserId"], ["Closed"] = false, ["Cancelled"] = false, ["Note"] = r["Note"], ["Rows"] = new JArray() };
+                order = new JObject { ["HeaderID"] = id, ["TaxID"] = r.TaxID, ["UserId"] = r.User["UserId"], ["TableID"] = table["ID"], ["Closed"] = false, ["Cancelled"] = false, ["Note"] = r["Note"], ["Rows"] = new JArray() };
                 Table("Orders").Add(order);
             }
             else order = Order(r["HeaderID"]);
@@ -114,7 +114,7 @@ namespace Server
             foreach (Match m in Regex.Matches(r["Goods"], @"\{\{I\}\}\{\{G\}\}(.*?)\{\{/G\}\}\{\{Q\}\}(.*?)\{\{/Q\}\}\{\{M\}\}(.*?)\{\{/M\}\}\{\{P\}\}(.*?)\{\{/P\}\}\{\{U\}\}(.*?)\{\{/U\}\}\{\{N\}\}(.*?)\{\{/N\}\}\{\{/I\}\}"))
                 rows.Add(new JObject { ["ItemID"] = ++itemID, ["GoodsAccID"] = GoodsByAccID(int.Parse(m.Groups[1].Value))["GoodsAccID"], ["Quantity"] = Number(m.Groups[2].Value), ["Price"] = Number(m.Groups[4].Value), ["Note"] = m.Groups[6].Value });
             if (rows.Count == 0) throw new RefusedException("შეკვეთა ცარიელია");
-            if (r.Int("TableID") != (int)(order["TableID"] ?? 0) && OpenOrder(r.Int("TableID")) != null) throw new RefusedException("მაგიდა დაკავებულია");
+            if (r.Int("TableID") != (int)order["TableID"] && OpenOrder(r.Int("TableID")) != null) throw new RefusedException("მაგიდა დაკავებულია");
             order["TableID"] = table["ID"];
             order["AccountA"] = r.Int("AccountA");
             order["Sale"] = r.Int("Sale");

@@ -53,11 +53,17 @@ public abstract class AppTest : IDisposable
     }
 
     /// <summary>Logs in through the Login page and returns the start menu.</summary>
-    protected Page LogIn(string taxID = "000000000")
+    protected Page LogIn(string taxID = "000000000", string pin = null)
     {
         var login = StartApp();
         Phone.Run(() => Get<Entry>(login, "TaxID").Text = taxID);
         Click(login, "btnLogin");
+        if (pin != null)
+        {
+            var popup = WaitFor<LANTADEX.Popups.PIN>();
+            Phone.Run(() => Get<Entry>(popup, "txtPIN").Text = pin);
+            Click(popup, "btnOK");
+        }
         return WaitFor<LANTADEX.Pages.StartMenu>();
     }
 
