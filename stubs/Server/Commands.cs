@@ -26,6 +26,7 @@ namespace Server
             RegisterLists();
             RegisterPersonal();
             RegisterRestaurant();
+            RegisterCounts();
         }
 
         private JArray LogIn(Request r)

@@ -31,7 +31,7 @@ namespace Server
         {
             Data = JObject.Parse(File.ReadAllText(seedFile));
             // Seed rows are dated relative to the day the server starts.
-            foreach (var (table, field) in new[] { ("Documents", "FormDate"), ("WayBills", "BEGIN_DATE") })
+            foreach (var (table, field) in new[] { ("Documents", "FormDate"), ("WayBills", "BEGIN_DATE"), ("Counts", "FormDate") })
                 foreach (JObject row in Table(table))
                 {
                     row[field] = DateTime.Today.AddDays(-(int)row["DaysAgo"]).AddHours(9);
