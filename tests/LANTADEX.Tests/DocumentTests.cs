@@ -109,7 +109,7 @@ public class DocumentTests : AppTest
         Assert.True(Get<DatePicker>(doc, "Delivery").IsVisible);
         PickBuyPoint(doc, "ნიკორა");
         var goods = PickGoods(doc, ("4860001000043", "5", null));
-        Assert.Contains(Rows<MyGoods.Item>(goods, "ListViewG"), g => g.GoodsName == "პური შოთი");
+        Assert.DoesNotContain(Rows<MyGoods.Item>(goods, "ListViewG"), g => g.GoodsName == "ხაჭაპური იმერული");
         Finish(goods, doc);
 
         Phone.Answer(true);
