@@ -107,6 +107,17 @@ public abstract class AppTest : IDisposable
         Phone.WaitFor(() => Phone.CurrentPage == doc);
     }
 
+    /// <summary>Saves a sale of one goods for the buy point, paid by transfer, and returns to the menu.</summary>
+    protected void SaveSale(Page menu, string buyPoint, string barCode, string quantity)
+    {
+        var doc = Open(menu, "btnSale");
+        PickBuyPoint(doc, buyPoint);
+        Finish(PickGoods(doc, (barCode, quantity, null)), doc);
+        Phone.Run(() => Get<Picker>(doc, "PayTypeID").SelectedIndex = 3);
+        Click(doc, "btnSave");
+        Phone.WaitFor(() => Phone.CurrentPage == menu);
+    }
+
     /// <summary>Shows the camera an EAN-13 barcode, as the scanner view's camera would.</summary>
     protected void Scan(ZXing.Net.Mobile.Forms.ZXingScannerView scanner, string code)
     {
@@ -137,8 +148,6 @@ public abstract class AppTest : IDisposable
     protected void Click(Element page, string button) => Phone.Run(() => page.FindByName<Button>(button).SendClicked());
 
     protected T WaitFor<T>() where T : Page => (T)Phone.WaitFor(() => Phone.CurrentPage as T);
-
-    protected string LastDialog => Phone.Run(() => Phone.Dialogs.LastOrDefault());
 
     protected string WaitForDialog(string part) => Phone.WaitFor(() => Phone.Dialogs.FirstOrDefault(d => d.Contains(part)));
 }

@@ -12,13 +12,8 @@ public class ListTests : AppTest
     public void DocListFiltersSavedDocumentsAndOpensThemForViewOrEdit()
     {
         var menu = LogIn();
-        var doc = Open(menu, "btnSale");
-        PickBuyPoint(doc, "ნიკორა");
-        Finish(PickGoods(doc, ("4860001000012", "2", null)), doc);
-        Phone.Run(() => Get<Picker>(doc, "PayTypeID").SelectedIndex = 3);
-        Click(doc, "btnSave");
-        Phone.WaitFor(() => Phone.CurrentPage == menu);
-        doc = Open(menu, "btnPay");
+        SaveSale(menu, "ნიკორა", "4860001000012", "2");
+        var doc = Open(menu, "btnPay");
         PickBuyPoint(doc, "გუდვილი");
         Phone.Run(() => Get<Entry>(doc, "Amount").Text = "20");
         Click(doc, "btnSave");

@@ -15,12 +15,7 @@ public class PersonalTests : AppTest
     public void MyPageShowsInfoBalanceAndTargetsAndReopensTheLastTab()
     {
         var menu = LogIn();
-        var doc = Open(menu, "btnSale");
-        PickBuyPoint(doc, "ნიკორა");
-        Finish(PickGoods(doc, ("4860001000012", "10", null)), doc);
-        Phone.Run(() => Get<Picker>(doc, "PayTypeID").SelectedIndex = 3);
-        Click(doc, "btnSave");
-        Phone.WaitFor(() => Phone.CurrentPage == menu);
+        SaveSale(menu, "ნიკორა", "4860001000012", "10");
 
         Click(menu, "btnMyPage");
         var page = Phone.WaitFor(() => Phone.CurrentPage.Parent as MyPage);

@@ -45,6 +45,15 @@ public class RestaurantTests : AppTest
 
     T Popup<T>() where T : Page => WaitFor<T>();
 
+    /// <summary>Orders the goods at the free table 1 and saves, back to the hall.</summary>
+    void OrderAtTableOne(RestHall hall, string goods)
+    {
+        var table = OpenTable(hall, "1");
+        AddGoods(table, "საჭმელი", "ცხელი კერძები", goods);
+        Click(table, "btnSave");
+        Phone.WaitFor(() => Phone.CurrentPage == hall && Tiles(hall, "myFL")[0][1] != "");
+    }
+
     [Fact]
     public void HallsOpenBySheetOrAtOnceSwipeAndRefreshIcons()
     {
@@ -174,10 +183,7 @@ public class RestaurantTests : AppTest
         Phone.WaitFor(() => Phone.CurrentPage == hall && Tiles(hall, "myFL")[2][1] == "33.00");
         Assert.Equal(3, (int)Server.Data["Orders"][0]["TableID"]);
 
-        table = OpenTable(hall, "1");
-        AddGoods(table, "საჭმელი", "ცხელი კერძები", "ხინკალი");
-        Click(table, "btnSave");
-        Phone.WaitFor(() => Phone.CurrentPage == hall && Tiles(hall, "myFL")[0][1] != "");
+        OrderAtTableOne(hall, "ხინკალი");
 
         table = OpenTable(hall, "1");
         Phone.Answer("მაგიდაზე გადატანა");
@@ -214,10 +220,7 @@ public class RestaurantTests : AppTest
         Phone.WaitFor(() => Phone.CurrentPage == hall && Tiles(hall, "myFL")[1][1] == "");
         Assert.Equal(0, (int)Server.Data["Orders"][0]["PayType"]);
 
-        table = OpenTable(hall, "1");
-        AddGoods(table, "საჭმელი", "ცხელი კერძები", "მწვადი");
-        Click(table, "btnSave");
-        Phone.WaitFor(() => Phone.CurrentPage == hall && Tiles(hall, "myFL")[0][1] != "");
+        OrderAtTableOne(hall, "მწვადი");
         table = OpenTable(hall, "1");
         Toolbar(table, "მაგიდის დახურვა");
         pay = Popup<Payments>();
