@@ -45,6 +45,9 @@ public class RestaurantTests : AppTest
 
     T Popup<T>() where T : Page => WaitFor<T>();
 
+    System.Collections.Generic.List<string> PreviewLines(PrintPreview preview)
+        => Phone.Run(() => Get<StackLayout>(preview, "Lines").Children.OfType<Label>().Select(l => l.Text).ToList());
+
     /// <summary>Orders the goods at the free table 1 and saves, back to the hall.</summary>
     void OrderAtTableOne(RestHall hall, string goods)
     {
@@ -129,7 +132,7 @@ public class RestaurantTests : AppTest
 
         Click(table, "btnSave");
         var preview = Popup<PrintPreview>();
-        Assert.Contains(Phone.Run(() => Get<StackLayout>(preview, "Lines").Children.OfType<Label>().Select(l => l.Text).ToList()), l => l.StartsWith("ყავა"));
+        Assert.Contains(PreviewLines(preview), l => l.StartsWith("ყავა"));
         Phone.Back();
         Phone.WaitFor(() => Phone.CurrentPage == hall && Tiles(hall, "myFL")[0][1] == "31.50");
         Assert.Equal(new[] { "1", "31.50", "გიორგი" }, Tiles(hall, "myFL")[0]);
@@ -151,7 +154,7 @@ public class RestaurantTests : AppTest
         var table = OpenTable(hall, "2");
         Toolbar(table, "ბეჭდვა");
         var preview = Popup<PrintPreview>();
-        var lines = Phone.Run(() => Get<StackLayout>(preview, "Lines").Children.OfType<Label>().Select(l => l.Text).ToList());
+        var lines = PreviewLines(preview);
         Assert.Equal("წინასწარი ქვითარი", lines[0]);
         Assert.Contains("მომსახურების საკომისიო: 3.00", lines);
         Assert.Equal(1, (int)Server.Data["Orders"][0]["Printed"]);
@@ -213,7 +216,7 @@ public class RestaurantTests : AppTest
         Assert.Equal("-17.00", Get<Label>(pay, "A3").Text);
         Click(pay, "btnC");
         var receipt = Popup<PrintPreview>();
-        var lines = Phone.Run(() => Get<StackLayout>(receipt, "Lines").Children.OfType<Label>().Select(l => l.Text).ToList());
+        var lines = PreviewLines(receipt);
         Assert.Equal("საბოლოო ქვითარი", lines[0]);
         Assert.Contains("ანგარიშსწორება: ნაღდი", lines);
         Phone.Back();
