@@ -30,13 +30,14 @@ namespace LANTADEX.Classes
         {
             get
             {
-                // Sums the stored line Amounts, not quantity times price; e.g. 12.5 and 7.25 give
-                // "19.75 ₾". No goods list gives empty text.
+                // Sums each line's QuantityR × Price rounded to 2 places half away from zero, as
+                // the document's total does; e.g. 6 × 1.40 gives "8.40 ₾". No goods list gives
+                // empty text.
                 if (this.DocGoods == null) return string.Empty;
                 decimal SCa = 0;
                 foreach (MyGoods.Item x in this.DocGoods)
                 {
-                    SCa += x.Amount;
+                    SCa += Math.Round(x.QuantityR * x.Price, 2, MidpointRounding.AwayFromZero);
                 }
                 return SCa.ToString("N2") + " ₾";
             }

@@ -328,6 +328,8 @@ namespace LANTADEX.Pages
 
             int payTypeID = 0;
             if (DocType != enDocType.Return) payTypeID = ((DicItem)PayTypeID.SelectedItem).ID;
+            docObject.PayTypeID = payTypeID;
+            docObject.ReturnReasonID = retReason;
 
             // When Minimize returns false, the page stays open.
             if (!docObject.Minimize()) return;

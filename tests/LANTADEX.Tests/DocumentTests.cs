@@ -111,16 +111,19 @@ public class DocumentTests : AppTest
         var goods = PickGoods(doc, ("4860001000043", "5", null));
         Assert.DoesNotContain(Rows<MyGoods.Item>(goods, "ListViewG"), g => g.GoodsName == "ხაჭაპური იმერული");
         Finish(goods, doc);
+        Finish(PickGoods(doc, ("4860001000043", "6", null)), doc);
+        Phone.Run(() => Get<Picker>(doc, "PayTypeID").SelectedIndex = 2);
 
         Phone.Answer(true);
         Toolbar(doc, "ჩაკეცვა");
         Phone.WaitFor(() => Phone.CurrentPage == menu);
         var parked = Rows<DocEdit>(menu, "ListViewD").Single();
-        Assert.Equal("მარკეტი ნიკორა   5.00 ₾", parked.DocDescription);
+        Assert.Equal("მარკეტი ნიკორა   6.00 ₾", parked.DocDescription);
 
         Tap(Get<ListView>(menu, "ListViewD"), parked);
         var reopened = WaitFor<Document>();
-        Assert.Equal("5.00", Get<Span>(reopened, "footerTotal").Text);
+        Assert.Equal("6.00", Get<Span>(reopened, "footerTotal").Text);
+        Assert.Equal(2, Get<Picker>(reopened, "PayTypeID").SelectedIndex);
         Phone.Run(() => reopened.Navigation.PopAsync());
         Phone.WaitFor(() => Phone.CurrentPage == menu);
 
