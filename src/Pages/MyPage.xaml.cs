@@ -154,10 +154,6 @@ namespace LANTADEX.Pages
                     // goods name.
                     if (string.IsNullOrEmpty(S) || G.BarCode.Contains(S) || G.GoodsName.Contains(S))
                     {
-                        // This clears GroupName on the shared item, not on a copy, so once a
-                        // specific group has been selected that name stays blank in later
-                        // refreshes.
-                        if (GoodsGroup.SelectedIndex > 0) G.GroupName = string.Empty;
                         items.Add(G);
                         total += G.Amount;
                         count++;

@@ -142,11 +142,6 @@ namespace LANTADEX.Pages
                         if (!item.BarCode.Contains(filter) && !item.GoodsName.Contains(filter)) continue;
                     }
 
-                    // Blanks GroupName on the shared item itself, not on a copy, so once a
-                    // specific group is chosen, those items no longer match by name and the "all
-                    // groups" view shows them without a group label.
-                    if (GoodsGroup.SelectedIndex > 0) item.GroupName = string.Empty;
-
                     data.Add(item);
                     count += 1;
                 }

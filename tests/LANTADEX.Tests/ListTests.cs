@@ -118,6 +118,10 @@ public class ListTests : AppTest
         Assert.Equal("1", Get<Span>(prices, "footerCount").Text);
         Phone.Run(() => { Get<SearchBar>(prices, "Search").Text = ""; Get<Picker>(prices, "GoodsGroup").SelectedItem = "ცომეული"; });
         Assert.Equal(new[] { "ხაჭაპური იმერული", "პური შოთი" }, Rows<MyPriceList.Item>(prices, "ListViewG").Select(p => p.GoodsName));
+        Phone.Run(() => Get<SearchBar>(prices, "Search").Text = "შოთი");
+        Assert.Equal(new[] { "პური შოთი" }, Rows<MyPriceList.Item>(prices, "ListViewG").Select(p => p.GoodsName));
+        Phone.Run(() => { Get<SearchBar>(prices, "Search").Text = ""; Get<Picker>(prices, "GoodsGroup").SelectedIndex = 0; Get<Picker>(prices, "GoodsGroup").SelectedItem = "ცომეული"; });
+        Assert.Equal(new[] { "ხაჭაპური იმერული", "პური შოთი" }, Rows<MyPriceList.Item>(prices, "ListViewG").Select(p => p.GoodsName));
 
         Tap(Get<ListView>(prices, "ListViewG"), Rows<MyPriceList.Item>(prices, "ListViewG")[0]);
         var goods = WaitFor<GoodsView>();

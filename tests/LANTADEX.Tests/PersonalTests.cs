@@ -33,6 +33,10 @@ public class PersonalTests : AppTest
         Assert.Equal("12.00", Get<Span>(page, "footerTotal").Text);
         Phone.Run(() => { Get<SearchBar>(page, "Search").Text = ""; Get<Picker>(page, "GoodsGroup").SelectedItem = "სასმელები"; });
         Assert.Equal("2", Get<Span>(page, "footerCount").Text);
+        Phone.Run(() => Get<SearchBar>(page, "Search").Text = "ბორჯომი");
+        Assert.Equal("12.00", Get<Span>(page, "footerTotal").Text);
+        Phone.Run(() => { Get<SearchBar>(page, "Search").Text = ""; Get<Picker>(page, "GoodsGroup").SelectedIndex = 0; Get<Picker>(page, "GoodsGroup").SelectedItem = "სასმელები"; });
+        Assert.Equal("2", Get<Span>(page, "footerCount").Text);
 
         Phone.Run(() => page.CurrentPage = Get<ContentPage>(page, "TabTargets"));
         var targets = Rows<MyTargets.Item>(page, "ListViewTargets");
