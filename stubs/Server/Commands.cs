@@ -18,8 +18,13 @@ namespace Server
                 return Row(new JObject { ["Name"] = org["Name"], ["isPayer"] = org["isPayer"] });
             };
             commands[enUrlCommand.BuyPoints] = BuyPoints;
-            commands[enUrlCommand.Goods] = r => Rows(Table("Goods").Where(g => g["Lists"].Values<string>().Contains(r.P))
-                .Select(g => new JObject { ["GoodsID"] = g["GoodsID"], ["GoodsAccID"] = g["GoodsAccID"], ["GroupID"] = g["GroupID"], ["BarCode"] = g["BarCode"], ["GoodsName"] = g["GoodsName"], ["GroupName"] = g["GroupName"], ["UnitName"] = g["UnitName"], ["Price"] = g["Price"] }));
+            // Quantity: the goods' stock in the user's own warehouse.
+            commands[enUrlCommand.Goods] = r =>
+            {
+                var stock = Table("Stocks").FirstOrDefault(s => (string)s["StockName"] == (string)r.User["StockName"]);
+                return Rows(Table("Goods").Where(g => g["Lists"].Values<string>().Contains(r.P))
+                    .Select(g => new JObject { ["GoodsID"] = g["GoodsID"], ["GoodsAccID"] = g["GoodsAccID"], ["GroupID"] = g["GroupID"], ["BarCode"] = g["BarCode"], ["GoodsName"] = g["GoodsName"], ["GroupName"] = g["GroupName"], ["UnitName"] = g["UnitName"], ["Price"] = g["Price"], ["Quantity"] = stock?["Quantities"][(string)g["GoodsAccID"]] ?? 0 }));
+            };
             commands[enUrlCommand.Price] = r => Rows(Table("Prices"));
             commands[enUrlCommand.CustomForm] = CustomForm;
             RegisterDocuments();

@@ -41,7 +41,8 @@ namespace Server
 
         /// <summary>
         /// Stores a sale, order or return: DocID 0 creates it, the ID of a saved, uncommitted
-        /// document replaces that one. A negative type is an operator's.
+        /// document replaces that one. A negative type is an operator's. Only sales stay
+        /// uncommitted (editable); orders and returns are committed when saved.
         /// </summary>
         private JArray SaveDocument(Request r)
         {
@@ -64,6 +65,7 @@ namespace Server
                 doc["BuyPointID"] = buyPointID;
             }
             doc["Operator"] = type < 0;
+            doc["Commited"] = Math.Abs(type) != 1;
             doc["Lines"] = lines;
             doc["Amount"] = lines.Sum(l => Math.Round((decimal)l["Quantity"] * (decimal)l["Price"], 2));
             doc["StatusA"] = r.Int("StatusA");
@@ -74,7 +76,7 @@ namespace Server
             return Row(new JObject { ["DocID"] = doc["DocID"], ["DocN"] = doc["DocN"] });
         }
 
-        /// <summary>Records a payment for the buy point and lowers its balance.</summary>
+        /// <summary>Records a payment for the buy point, committed, and lowers its balance.</summary>
         private JArray Payment(Request r)
         {
             var buyPoint = BuyPoint(r.Int("BuyPointID"));
@@ -82,6 +84,7 @@ namespace Server
             if (amount <= 0) throw new RefusedException("თანხა არ არის მითითებული");
             var doc = AddDocument(r, 4, (int)buyPoint["BuyPointID"]);
             doc["Amount"] = amount;
+            doc["Commited"] = true;
             buyPoint["Saldo"] = (decimal)buyPoint["Saldo"] - amount;
             return Row(new JObject { ["DocID"] = doc["DocID"], ["DocN"] = doc["DocN"] });
         }

@@ -49,14 +49,14 @@ namespace Server
         }
 
         /// <summary>
-        /// The organisation's documents by type (0 all; operators ask with 106 for their own
-        /// sales), buy point (0 all) and period.
+        /// The organisation's sales, orders, returns and payments by type (0 all four; operators
+        /// ask with 106 for their own sales), buy point (0 all) and period.
         /// </summary>
         private JArray DocList(Request r)
         {
             int type = r.Int("DocTypeID"), buyPointID = r.Int("BuyPointID"), period = r.Int("PeriodTypeID");
             var docs = Table("Documents").Where(d => (string)d["TaxID"] == r.TaxID && InPeriod((DateTime)d["FormDate"], period)
-                && (buyPointID == 0 || (int)d["BuyPointID"] == buyPointID)
+                && (int)d["DocTypeID"] <= 4 && (buyPointID == 0 || (int)d["BuyPointID"] == buyPointID)
                 && (type == 106 ? (int)d["DocTypeID"] == 1 && (int)d["UserId"] == (int)r.User["UserId"] : type == 0 || (int)d["DocTypeID"] == type));
             int n = 0;
             return Rows(docs.Select(d =>

@@ -21,7 +21,7 @@ public class ListTests : AppTest
 
         Click(menu, "btnTurn");
         var list = WaitFor<DocList>();
-        Assert.Equal(new[] { "საწყობიდან მიღება: T-000001", "რეალიზაცია: 000002", "გადახდა: 000003" }, Rows<MyDocList.Item>(list, "ListViewD").Select(d => d.DocString));
+        Assert.Equal(new[] { "რეალიზაცია: 000002", "გადახდა: 000003" }, Rows<MyDocList.Item>(list, "ListViewD").Select(d => d.DocString));
         Assert.Equal("22.80", Get<Span>(list, "footerTotal").Text);
         Phone.Run(() => Get<SearchBar>(list, "Search").Text = "გუდვილი");
         Assert.Equal("1", Get<Span>(list, "footerCount").Text);
@@ -46,18 +46,18 @@ public class ListTests : AppTest
         var edit = WaitFor<Document>();
         Assert.Equal("2.80", Get<Span>(edit, "footerTotal").Text);
         Finish(PickGoods(edit, ("4860001000012", "5", null)), edit);
+        Assert.Equal("5 ცალი x 1.40 ₾", Rows<MyGoods.Item>(edit, "ListViewG").Single().QuantityRPriceString);
         Click(edit, "btnSave");
         Phone.WaitFor(() => Phone.CurrentPage == list);
         var saved = Server.Data["Documents"].Single(d => (string)d["DocN"] == "000002");
         Assert.Equal(5m, (decimal)saved["Lines"][0]["Quantity"]);
         Assert.Equal(3, Server.Data["Documents"].Count());
 
-        Server.Data["Documents"][0]["Commited"] = true;
         Phone.Run(() => { Instance.SelectedBuyPoint = new MyBuyPoints.Item(); list.SendDisappearing(); list.SendAppearing(); });
-        Tap(Get<ListView>(list, "ListViewD"), Rows<MyDocList.Item>(list, "ListViewD")[0]);
+        Tap(Get<ListView>(list, "ListViewD"), Rows<MyDocList.Item>(list, "ListViewD").Single(d => d.DocN == "000003"));
         var view = WaitFor<DocView>();
-        Assert.Equal("T-000001", Get<Entry>(view, "DocN").Text);
-        Assert.Equal(new[] { 24m, 12m }, Rows<MyGoods.Item>(view, "ListViewG").Select(g => g.QuantityR));
+        Assert.Equal("000003", Get<Entry>(view, "DocN").Text);
+        Assert.Equal("20.00", Get<Entry>(view, "DocAmount").Text);
         Assert.Empty(Phone.Run(() => view.ToolbarItems.ToList()));
     }
 
