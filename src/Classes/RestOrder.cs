@@ -78,7 +78,7 @@ namespace LANTADEX.Classes
         public decimal RESp()
         {
             if (Instance.SelectedHall == null) return 0;
-            return Math.Round(this.RowsAmount() * Instance.SelectedHall.RESp / 100, 2);
+            return Math.Round(this.RowsAmount() * Instance.SelectedHall.RESp / 100, 2, MidpointRounding.AwayFromZero);
         }
 
         /// <summary>
@@ -86,7 +86,7 @@ namespace LANTADEX.Classes
         /// </summary>
         public decimal Discount()
         {
-            return Math.Round(this.RowsAmount() * this.Sale / 100, 2);
+            return Math.Round(this.RowsAmount() * this.Sale / 100, 2, MidpointRounding.AwayFromZero);
         }
 
         /// <summary>

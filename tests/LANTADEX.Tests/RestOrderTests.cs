@@ -16,6 +16,12 @@ public class RestOrderTests
         Assert.Equal(5m, order.Discount());
         Assert.Equal(105m, order.Total());
 
+        // 15 % of 43.50 is 6.525: rounded half away from zero, as the app's other amounts are.
+        var midpoint = new RestOrder { Sale = 15 };
+        midpoint.Rows.Add(new RestOrder.Item { GoodsAccID = 1, Quantity = 1, Price = 43.5m, Amount = 43.5m });
+        Assert.Equal(6.53m, midpoint.Discount());
+        Assert.Equal(41.32m, midpoint.Total());
+
         Instance.SelectedHall = null;
         Assert.Equal(0m, order.RESp());
         Assert.Equal(95m, order.Total());
