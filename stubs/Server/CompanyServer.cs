@@ -152,6 +152,12 @@ namespace Server
         private static decimal Number(string text)
             => decimal.TryParse(text.Replace(",", "."), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out decimal v) ? v : 0;
 
+        /// <summary>Amounts round to 2 places half away from zero, as the app's own do.</summary>
+        private static decimal Money(decimal value) => Math.Round(value, 2, MidpointRounding.AwayFromZero);
+
+        /// <summary>A document or order line's amount: its quantity times its price.</summary>
+        private static decimal LineAmount(JToken line) => Money((decimal)line["Quantity"] * (decimal)line["Price"]);
+
         private JObject FindUser(string taxID, string imei)
         {
             var org = Data["Orgs"].FirstOrDefault(o => (string)o["TaxID"] == taxID);

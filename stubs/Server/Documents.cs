@@ -67,7 +67,7 @@ namespace Server
             doc["Operator"] = type < 0;
             doc["Commited"] = Math.Abs(type) != 1;
             doc["Lines"] = lines;
-            doc["Amount"] = lines.Sum(l => Math.Round((decimal)l["Quantity"] * (decimal)l["Price"], 2, MidpointRounding.AwayFromZero));
+            doc["Amount"] = lines.Sum(LineAmount);
             doc["StatusA"] = r.Int("StatusA");
             doc["ListB"] = r.Int("ListB");
             doc["FormDateB"] = r["FormDateB"];

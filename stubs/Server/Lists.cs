@@ -92,7 +92,7 @@ namespace Server
                 var g = GoodsByAccID((int)l["GoodsAccID"]);
                 var row = Header();
                 row["GoodsAccID"] = g["GoodsAccID"]; row["BarCode"] = g["BarCode"]; row["GoodsName"] = g["GoodsName"]; row["UnitName"] = g["UnitName"];
-                row["Quantity"] = l["Quantity"]; row["Price"] = l["Price"]; row["Amount"] = Math.Round((decimal)l["Quantity"] * (decimal)l["Price"], 2, MidpointRounding.AwayFromZero);
+                row["Quantity"] = l["Quantity"]; row["Price"] = l["Price"]; row["Amount"] = LineAmount(l);
                 return row;
             }));
         }

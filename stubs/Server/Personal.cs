@@ -75,8 +75,8 @@ namespace Server
             return Rows(r.Org(Data)["Targets"].Where(t => (int)t["UserId"] == (int)r.User["UserId"]).Select(t =>
             {
                 decimal target = (decimal)t["MT"];
-                decimal done = sales.Where(l => (string)GoodsByAccID((int)l["GoodsAccID"])["CategoryName"] == (string)t["Category"]).Sum(l => Math.Round((decimal)l["Quantity"] * (decimal)l["Price"], 2, MidpointRounding.AwayFromZero));
-                return new JObject { ["Category"] = t["Category"], ["MT"] = target, ["MA"] = done, ["DT"] = Math.Round(Math.Max(0, target - done) / daysLeft, 2, MidpointRounding.AwayFromZero) };
+                decimal done = sales.Where(l => (string)GoodsByAccID((int)l["GoodsAccID"])["CategoryName"] == (string)t["Category"]).Sum(LineAmount);
+                return new JObject { ["Category"] = t["Category"], ["MT"] = target, ["MA"] = done, ["DT"] = Money(Math.Max(0, target - done) / daysLeft) };
             }));
         }
     }

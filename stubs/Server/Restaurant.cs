@@ -58,7 +58,7 @@ namespace Server
                     var g = GoodsByAccID((int)row["GoodsAccID"]);
                     var x = (JObject)row.DeepClone();
                     x["GoodsName"] = g["GoodsName"]; x["CategoryName"] = g["CategoryName"];
-                    x["Amount"] = Math.Round((decimal)row["Quantity"] * (decimal)row["Price"], 2, MidpointRounding.AwayFromZero);
+                    x["Amount"] = LineAmount(row);
                     x["Sale"] = order["Sale"]; x["DocNote"] = order["Note"];
                     return x;
                 }));
@@ -141,10 +141,10 @@ namespace Server
         {
             var table = Table("Tables").First(t => (int)t["ID"] == (int)order["TableID"]);
             var hall = Data["Orgs"].SelectMany(o => o["Halls"]).First(h => (int)h["ID"] == (int)table["HallID"]);
-            decimal rows = order["Rows"].Sum(x => Math.Round((decimal)x["Quantity"] * (decimal)x["Price"], 2, MidpointRounding.AwayFromZero));
-            decimal fee = Math.Round(rows * (decimal)hall["RESp"] / 100, 2, MidpointRounding.AwayFromZero);
+            decimal rows = order["Rows"].Sum(LineAmount);
+            decimal fee = Money(rows * (decimal)hall["RESp"] / 100);
             order["RESpAmount"] = fee;
-            order["Amount"] = rows + fee - Math.Round(rows * (int)order["Sale"] / 100, 2, MidpointRounding.AwayFromZero);
+            order["Amount"] = rows + fee - Money(rows * (int)order["Sale"] / 100);
         }
 
         /// <summary>Starts a receipt printer for each printer on this machine that a hall names.</summary>
