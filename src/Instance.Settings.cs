@@ -10,7 +10,7 @@ namespace LANTADEX
 {
     public partial class Instance
     {
-        public const string ServiceDefault = "http://services.example/v007/api.ashx";
+        public const string ServiceDefault = "https://services.example/v007/api.ashx";
         public static string ServiceDomain = string.Empty;
         public static bool AutoLogin = false;
 

@@ -3,7 +3,7 @@ namespace LANTADEX
     public class MyColors
     {
 
-        public static System.Drawing.Color Active = System.Drawing.Color.FromName("#2196F3");
-        public static System.Drawing.Color Passive = System.Drawing.Color.FromName("#7EC2F8");
+        public static System.Drawing.Color Active = System.Drawing.Color.FromArgb(0x21, 0x96, 0xF3);
+        public static System.Drawing.Color Passive = System.Drawing.Color.FromArgb(0x7E, 0xC2, 0xF8);
     }
 }

@@ -17,15 +17,18 @@ public class clsResult
     [JsonProperty(PropertyName = "Result")]
     public Object Items { get; set; }
 
+    // One client for every request, so connections are reused instead of piling up.
+    private static readonly HttpClient Client = new HttpClient();
+
     public static async Task<clsResult> Object(LANTADEX.enUrlCommand iud)
     {
-        clsResult r = await Object(iud, string.Empty);
+        clsResult r = await Object(iud, string.Empty).ConfigureAwait(false);
         return r;
     }
 
     public static async Task<clsResult> Object(LANTADEX.enUrlCommand iud, string p)
     {
-        clsResult r = await Object(iud, p, new Dictionary<string, string>());
+        clsResult r = await Object(iud, p, new Dictionary<string, string>()).ConfigureAwait(false);
         return r;
     }
 
@@ -50,15 +53,28 @@ public class clsResult
         x.Add("AppID", LANTADEX.Instance.AppID());
 
         string url = string.Format(ServiceUrl(), TaxID, IMEI, (int)iud, p);
-        HttpClient Client = new HttpClient();
         HttpContent con = new FormUrlEncodedContent(x);
-        var responce = Client.PostAsync(url, con);
-        var result = responce.Result.Content.ReadAsStringAsync();
+        HttpStatusCode status;
+        string result;
+        // The request is awaited, not waited on, so the calling thread stays free; a network
+        // that fails or times out gives a failed result instead of an exception.
+        try
+        {
+            using (HttpResponseMessage responce = await Client.PostAsync(url, con).ConfigureAwait(false))
+            {
+                status = responce.StatusCode;
+                result = await responce.Content.ReadAsStringAsync().ConfigureAwait(false);
+            }
+        }
+        catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException)
+        {
+            return new clsResult() { Message = "ვერ მოხერხდა სერვერთან დაკავშირება." + Environment.NewLine + ex.Message };
+        }
 
         string errorMessage = string.Empty;
 
 
-        switch (responce.Result.StatusCode)
+        switch (status)
         {
             case HttpStatusCode.OK:
                 break;
@@ -75,12 +91,12 @@ public class clsResult
             errorMessage = errorMessage + System.Environment.NewLine + "გთხოვთ მიმართოთ თქვენი კომპანიის ტექნიკური დახმარების ჯგუფს.";
 
             errorMessage += Environment.NewLine;
-            errorMessage = errorMessage + Environment.NewLine + "Status: " + ((int)responce.Result.StatusCode).ToString() + " " + responce.Result.StatusCode.ToString();
+            errorMessage = errorMessage + Environment.NewLine + "Status: " + ((int)status).ToString() + " " + status.ToString();
 
             return new clsResult() { Message = errorMessage };
         }
 
-        return JsonConvert.DeserializeObject<clsResult>(result.Result);
+        return JsonConvert.DeserializeObject<clsResult>(result);
     }
 
     public override string ToString()

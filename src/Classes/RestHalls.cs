@@ -31,7 +31,7 @@ namespace LANTADEX.Classes
                     // parsing.
                     xd.XmlResolver = null;
                     xd.LoadXml(this.Printers);
-                    foreach(XmlElement m in xd.ChildNodes[0].ChildNodes)
+                    foreach(XmlElement m in xd.DocumentElement.ChildNodes)
                     {
                         x.Add(new Printer(m));
                     }

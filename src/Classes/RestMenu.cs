@@ -28,17 +28,20 @@ namespace LANTADEX.Classes
             }
             /// <summary>
             /// Icons are files named by BarCode under LocalApplicationData/Icons. The file is
-            /// opened now, not when the image loads. A missing or unopenable file still returns a
-            /// source whose stream is null.
+            /// opened anew each time the image loads, and the image closes it. A missing or
+            /// unopenable file still returns a source whose stream is null.
             /// </summary>
             public ImageSource Photo()
             {
                 if (!this.hasIcon) return null;
                 string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Icons");
                 string file = Path.Combine(folder, this.BarCode);
-                FileStream imageStream = null;
-                try { imageStream = new FileStream(file, FileMode.Open); } catch (Exception) { }
-                return ImageSource.FromStream(() => imageStream);
+                return ImageSource.FromStream(() =>
+                {
+                    FileStream imageStream = null;
+                    try { imageStream = new FileStream(file, FileMode.Open, FileAccess.Read); } catch (Exception) { }
+                    return imageStream;
+                });
             }
 
         }

@@ -27,9 +27,7 @@ namespace LANTADEX.Pages
         {
             if (BuyPointID == 0) return;
 
-            // .Result blocks the calling thread until the request finishes; the await below only
-            // runs when the request has failed.
-            R = clsResult.Object(enUrlCommand.BuyPointID, BuyPointID.ToString()).Result;
+            R = await clsResult.Object(enUrlCommand.BuyPointID, BuyPointID.ToString());
             if (!R.Successed)
             {
                 await Instance.Error(R.Message);

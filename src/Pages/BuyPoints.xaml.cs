@@ -103,9 +103,8 @@ namespace LANTADEX.Pages
         }
         async void conAdd_Clicked(object sender, EventArgs e)
         {
-            // Reads the previously selected outlet, not the row pressed, and fails if none was
-            // selected yet.
-            int bID = Instance.SelectedBuyPoint.BuyPointID;
+            // Reads the pressed row, as the other row actions do.
+            int bID = ((Classes.MyBuyPoints.Item)((MenuItem)sender).BindingContext).BuyPointID;
             pCustomer = new Customer();
             pCustomer.Completed += Customer_Completed;
             await Navigation.PushModalAsync(pCustomer);

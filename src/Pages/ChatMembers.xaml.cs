@@ -31,7 +31,7 @@ namespace LANTADEX.Pages
             // failed load leaves it null and the next appearance tries again.
             if (Instance.xChatMembers == null)
             {
-                clsResult R = clsResult.Object(enUrlCommand.ChatMembers, string.Empty).Result;
+                clsResult R = await clsResult.Object(enUrlCommand.ChatMembers, string.Empty);
                 if (R.Successed == false)
                 {
                     await Instance.Error(R.Message);

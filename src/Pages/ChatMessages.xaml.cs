@@ -45,7 +45,7 @@ namespace LANTADEX.Pages
             {
                 // This runs only while the shared cache is empty, so later appearances of any chat
                 // page reuse the first fetch and do not request new messages.
-                clsResult R = clsResult.Object(enUrlCommand.ChatMessages, string.Empty).Result;
+                clsResult R = await clsResult.Object(enUrlCommand.ChatMessages, string.Empty);
                 if (!R.Successed)
                 {
                     await Instance.Error(R.Message);
@@ -71,15 +71,14 @@ namespace LANTADEX.Pages
                 if (m.ChatId == 0)
                 {
                     // The first check compares the contact's Members text with the sender or
-                    // receiver id as a string. The second check below compares ChatId directly.
-                    // The checks are independent, so a message that matches both is added twice.
+                    // receiver id as a string. The second check below compares ChatId directly,
+                    // and only for a message the first did not take, so none is added twice.
                     if ((m.FromId.ToString() == currentMember.Members && m.ToId == Instance.User.UserId)
                         ||(m.FromId==Instance.User.UserId && m.ToId.ToString()==currentMember.Members))
                     {
                         list.Add(m);
                     }
-
-                    if ((m.FromId == currentMember.ChatId && m.ToId == Instance.User.UserId)
+                    else if ((m.FromId == currentMember.ChatId && m.ToId == Instance.User.UserId)
                         || (m.FromId == Instance.User.UserId && m.ToId == currentMember.ChatId))
                     {
                         list.Add(m);

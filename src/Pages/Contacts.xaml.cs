@@ -76,7 +76,7 @@ namespace LANTADEX.Pages
             FinTrans newPage = new FinTrans("1210-1", SelectedContact.Code, SelectedContact.Name);
             await Navigation.PushAsync(newPage);
         }
-        private void Search_SearchButtonPressed(object sender, EventArgs e)
+        private async void Search_SearchButtonPressed(object sender, EventArgs e)
         {
             // Unlike TextChanged, this check does not trim, so three spaces pass here and are sent
             // as a search.
@@ -96,9 +96,10 @@ namespace LANTADEX.Pages
                 {
                     frmFooter.IsVisible = false;
                     frmResult.IsVisible = false;
-                    // Both frames are hidden before throwing, so a failed search never leaves the
-                    // previous results on screen.
-                    throw new Exception(res.Message);
+                    // Both frames are hidden before the error shows, so a failed search never
+                    // leaves the previous results on screen.
+                    await Instance.Error(res.Message);
+                    return;
                 }
                 ListView.ItemsSource = JsonConvert.DeserializeObject<List<Contact>>(res.Items.ToString());
                 footerCount.Text = res.Table.Rows.Count.ToString();
@@ -131,7 +132,8 @@ namespace LANTADEX.Pages
             var res = clsResult.Object(enUrlCommand.FindContact, "@" + item.ObjectID.ToString()).Result;
             if (!res.Successed)
             {
-                throw new Exception(res.Message);
+                await Instance.Error(res.Message);
+                return;
             }
             DataTable dt = res.Table;
             string[] items = new string[dt.Rows.Count];

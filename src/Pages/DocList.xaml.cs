@@ -285,7 +285,7 @@ namespace LANTADEX.Pages
                 }
 
                 _docedit.DocID = item.DocID;
-                _docedit.DocTypeID = enDocType.Sale;
+                _docedit.DocTypeID = (enDocType)_doc.DocTypeID;
                 _docedit.Note = _doc.Note;
                 _docedit.PayTypeID = _doc.PayTypeID;
                 _docedit.DocGoods = _doc.Items;

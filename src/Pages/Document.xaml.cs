@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 
 using Plugin.LocalNotification;
 using Xamarin.Essentials;
@@ -242,11 +243,12 @@ namespace LANTADEX.Pages
 
             try
             {
-                MakeDoc();
+                await MakeDoc();
             }
             catch (Exception ex)
             {
                 await Instance.Error(ex.Message);
+                btnSave.IsEnabled = true;
             }
 
 
@@ -342,8 +344,8 @@ namespace LANTADEX.Pages
         /// </summary>
         private async void MakePay()
         {
-            // An empty or non-numeric amount makes Convert throw here.
-            decimal AmounValue = Convert.ToDecimal(Amount.Text);
+            // An empty or non-numeric amount counts as 0, which is refused below.
+            decimal.TryParse(Amount.Text, out decimal AmounValue);
 
            
             if (AmounValue <= 0 && DocType == enDocType.Payment)
@@ -360,8 +362,7 @@ namespace LANTADEX.Pages
             list.Add("Amount", Amount.Text);
             
 
-            // Reading Result blocks until the server replies.
-            clsResult R = clsResult.Object(enUrlCommand.Payment, string.Empty, list).Result;
+            clsResult R = await clsResult.Object(enUrlCommand.Payment, string.Empty, list);
 
             if (!R.Successed)
             {
@@ -378,7 +379,7 @@ namespace LANTADEX.Pages
         }
 
 
-        private async void MakeDoc()
+        private async Task MakeDoc()
         {
             if (Instance.DocGoods == null || Instance.DocGoods.Count == 0)
             {
@@ -395,8 +396,8 @@ namespace LANTADEX.Pages
             }
 
             // DocAmount only holds a value when it is visible, which is a sale with the second
-            // payment type.
-            decimal AmounValue = Convert.ToDecimal(DocAmount.Text);
+            // payment type; empty or non-numeric text counts as 0.
+            decimal.TryParse(DocAmount.Text, out decimal AmounValue);
 
             if (PayTypeID.SelectedIndex == 1 && AmounValue <= 0 && DocType == enDocType.Sale)
             {
@@ -460,7 +461,7 @@ namespace LANTADEX.Pages
             list.Add("Payed", _Payed);
 
 
-            clsResult R = clsResult.Object(enUrlCommand.Document, _DocTypeID, list).Result;
+            clsResult R = await clsResult.Object(enUrlCommand.Document, _DocTypeID, list);
 
             if (!R.Successed)
             {

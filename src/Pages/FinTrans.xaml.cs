@@ -42,10 +42,10 @@ namespace LANTADEX.Pages
         {
 
             // This parse only validates; the raw Amount.Text is sent, not the parsed decimal.
-            // Empty text gives zero and passes, while null or non-numeric text lands in the catch.
+            // Null, empty or non-numeric text lands in the catch.
             try
             {
-                var AmountVal = Convert.ToDecimal(Amount.Text);
+                var AmountVal = decimal.Parse(Amount.Text);
             }
             catch
             {
@@ -62,8 +62,7 @@ namespace LANTADEX.Pages
             list.Add("Amount", Amount.Text);
             list.Add("Note", iNote.Text);
 
-            // .Result blocks the UI thread until the server answers.
-            var R = clsResult.Object(enUrlCommand.FinTrans, string.Empty, list).Result;
+            var R = await clsResult.Object(enUrlCommand.FinTrans, string.Empty, list);
 
             if (!R.Successed)
             {

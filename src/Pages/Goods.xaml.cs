@@ -100,17 +100,6 @@ namespace LANTADEX.Pages
             // edits reach goodsList only through PopSave_Clicked.
             showList = new ObservableCollection<Classes.MyGoods.Item>();
 
-            // Quantities and prices already on the document are copied into goodsList before
-            // filtering, so earlier choices reappear. The entry is replaced by a clone, so the
-            // document's own objects are not shared with this page.
-            if (Instance.DocGoods != null)
-            {
-                foreach (Classes.MyGoods.Item g in Instance.DocGoods)
-                {
-                    RefreshListByDocGoods(g);
-                }
-            }
-
             foreach (Classes.MyGoods.Item g in goodsList)
             {
                 if (string.IsNullOrEmpty(group) || group.Equals(g.GroupName))
@@ -296,7 +285,7 @@ namespace LANTADEX.Pages
 
                     // Sale operators load their goods from the server with "109" instead of the
                     // cached sale list, and the page stops loading if that request fails.
-                    clsResult R = clsResult.Object(enUrlCommand.Goods, "109").Result;
+                    clsResult R = await clsResult.Object(enUrlCommand.Goods, "109");
 
                     if (!R.Successed)
                     {
@@ -321,6 +310,20 @@ namespace LANTADEX.Pages
                     n.Price = Price(priceID, n);
                 goodsList.Add(n);
             }
+
+            // Quantities and prices already on the document are copied into goodsList once, when
+            // it is built, so earlier choices reappear and later edits here survive a reload. The
+            // entry is replaced by a clone, so the document's own objects are not shared with
+            // this page.
+            if (Instance.DocGoods != null)
+            {
+                foreach (Classes.MyGoods.Item g in Instance.DocGoods)
+                {
+                    RefreshListByDocGoods(g);
+                }
+            }
+            // The list may arrive after the page has appeared, so the groups are built here too.
+            LoadGroups();
         }
 
         void UpdateTotals()

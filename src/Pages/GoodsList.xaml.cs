@@ -64,6 +64,8 @@ namespace LANTADEX.Pages
             // ListView may only be changed there.
             Device.BeginInvokeOnMainThread(() =>
             {
+                // Results queued before the scanner was hidden are dropped.
+                if (!myScaner.IsScanning) return;
                 BarCode.Text = result.Text;
                 GetData();
                 // Passing null sender and args reuses the toolbar toggle to hide the scanner after

@@ -47,8 +47,14 @@ namespace LANTADEX.Pages
             }
 
             // Instance returns an empty document (Id 0) when the JSON is not a list or the list is
-            // empty, instead of throwing.
+            // empty, instead of throwing; no document is found then.
             Doc = clsInventarDoc.Instance(R.Items.ToString());
+            if (Doc.Id == 0)
+            {
+                await Instance.Error($"აღწერის დოკუმენტი {DocId.Text} ვერ მოიძებნა");
+                DocId.Focus();
+                return;
+            }
             DocDate.Text = Doc.FormDate.ToString("dd MMMM yyyy");
             DocNote.Text = Doc.Note;
 
@@ -91,9 +97,10 @@ namespace LANTADEX.Pages
                 lblQuantity.Text = $"{Item.Quantity:# ##0.###}   " + Item.Edition;
 
                 // Adds this scan's quantity to the number already in the field, so repeated scans
-                // of one product accumulate. Convert.ToDecimal throws on text that is not a
-                // number, and ToString("#.###") turns a zero total into an empty string.
-                Counted.Text = (Convert.ToDecimal(Counted.Text) + Item.ScanQ).ToString("#.###");
+                // of one product accumulate; an empty or non-numeric field counts as 0, and
+                // ToString("#.###") turns a zero total into an empty string.
+                decimal.TryParse(Counted.Text, out decimal counted);
+                Counted.Text = (counted + Item.ScanQ).ToString("#.###");
 
 
                 BarCode.IsEnabled = false;
@@ -120,7 +127,7 @@ namespace LANTADEX.Pages
                     // A scan is accepted only when the barcode field is empty or holds the same
                     // code, so a second scan of the current product adds to its count; any other
                     // code is refused with a long vibration.
-                    if (String.IsNullOrEmpty(BarCode.Text) | BarCode.Text.Equals(ResultWasFound))
+                    if (String.IsNullOrEmpty(BarCode.Text) || BarCode.Text.Equals(ResultWasFound))
                     {
                         Xamarin.Essentials.Vibration.Vibrate(200);
                         BarCode.Text = ResultWasFound;
@@ -156,7 +163,13 @@ namespace LANTADEX.Pages
 
         private async void btnSave_Clicked(object sender, EventArgs e)
         {
-            decimal q = Convert.ToDecimal(Counted.Text);
+            // An empty or non-numeric count is not saved.
+            if (!decimal.TryParse(Counted.Text, out decimal q))
+            {
+                await Instance.Error("მიუთითეთ დათვლილი რაოდენობა");
+                Counted.Focus();
+                return;
+            }
 
             if (Item.Quantity > 0)
             {

@@ -36,7 +36,7 @@ namespace LANTADEX.Pages
             string serviceUrl = Instance.PropRead("UserServiceUrl");
             if (string.IsNullOrEmpty(serviceUrl))
             {
-                Instance.ServiceDomain = "http://services.example/v007/api.ashx";
+                Instance.ServiceDomain = Instance.ServiceDefault;
                 linkServiceUrl.Text = "___";
             }
             else
@@ -50,7 +50,6 @@ namespace LANTADEX.Pages
             {
                 TapedLogo();
             };
-            Imei.Text = "304";
 
             if (string.IsNullOrEmpty(TaxID.Text))
                 TaxID.Text = "000000000";
@@ -272,7 +271,7 @@ namespace LANTADEX.Pages
             Instance.PropSave("UserServiceUrl", input);
             if (string.IsNullOrEmpty(input))
             {
-                Instance.ServiceDomain = "http://services.example/v007/api.ashx";
+                Instance.ServiceDomain = Instance.ServiceDefault;
                 linkServiceUrl.Text = "___";
             }
             else

@@ -10,8 +10,8 @@ namespace LANTADEX.Pages
     public partial class PriceList : ContentPage
     {
         /// <summary>
-        /// Last price list loaded for the selected buy point; stays null until a load succeeds, and
-        /// RefreshData shows nothing while it is null.
+        /// Last price list loaded for the selected buy point; null until a load succeeds and after
+        /// one fails, and RefreshData shows nothing while it is null.
         /// </summary>
         List<MyPriceList.Item> list = null;
         bool Loaded = false;
@@ -51,12 +51,12 @@ namespace LANTADEX.Pages
             // here.
             if (!Loaded) return;
 
-            // Blocks on .Result inside an async method, so the UI thread waits for the request to
-            // finish.
-            clsResult R = clsResult.Object(enUrlCommand.PriceList, Instance.SelectedBuyPoint.BuyPointID.ToString()).Result;
+            clsResult R = await clsResult.Object(enUrlCommand.PriceList, Instance.SelectedBuyPoint.BuyPointID.ToString());
 
             if (!R.Successed)
             {
+                list = null;
+                RefreshData();
                 await Instance.Error(R.Message);
             }
             else
@@ -70,8 +70,7 @@ namespace LANTADEX.Pages
 
             GoodsGroup.Items.Add("ყველა ჯგუფი");
 
-            // After a failed load, list keeps its previous value, so the groups of the earlier
-            // result are listed again.
+            // After a failed load, list is null, so no earlier buy point's groups are listed.
             if (list == null) return;
 
             // SortedList serves as a sorted set of group names: duplicates are skipped and the

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using LANTADEX.Classes;
@@ -73,9 +74,9 @@ namespace LANTADEX.Pages
             }
             Instance.xHall = RestHalls.Instance(R.Items);
         }
-       async void GetMenu()
+       async Task GetMenu()
         {
-            clsResult R = clsResult.Object(enUrlCommand.Menu, Instance.SelectedHall.MenuID.ToString()).Result;
+            clsResult R = await clsResult.Object(enUrlCommand.Menu, Instance.SelectedHall.MenuID.ToString());
             if(!R.Successed)
             {
                  await Instance.Error(R.Message);
@@ -85,11 +86,10 @@ namespace LANTADEX.Pages
         }
         async void GetTables()
         {
-            // GetMenu is started without being awaited, so the menu may still be loading when the
-            // tables are drawn.
-            GetMenu();
+            // The menu is loaded first, so a table tapped on the drawn tiles has its hall's menu.
+            await GetMenu();
             List<RestTables.Item> _xTabel = null;
-            clsResult R = clsResult.Object(enUrlCommand.Tables, Instance.SelectedHall.ID.ToString()).Result;
+            clsResult R = await clsResult.Object(enUrlCommand.Tables, Instance.SelectedHall.ID.ToString());
 
             if (!R.Successed)
             {
@@ -101,13 +101,13 @@ namespace LANTADEX.Pages
                 _xTabel = RestTables.Instance(R.Items);
 
             }
-            // The tiles are cleared only when a non-empty list arrives. On failure or an empty
-            // result, the previous hall's tiles stay on screen.
+            // The tiles are cleared on every answer, so on failure or an empty result no earlier
+            // hall's tiles stay on screen.
+            myFL.Children.Clear();
             if (_xTabel != null)
             {
                 if (_xTabel.Count() > 0)
                 {
-                    myFL.Children.Clear();
                     foreach (RestTables.Item t in _xTabel)
                     {
                         Color cr = Color.Black;
@@ -162,9 +162,7 @@ namespace LANTADEX.Pages
         }
         async void ChooseHall(object sender, EventArgs e)
         {
-            // The selection is cleared before the sheet opens. If the sheet is dismissed, no hall
-            // stays selected, so swipes and OnAppearing do nothing until a hall is picked.
-            Instance.SelectedHall = null;
+            // If the sheet is dismissed, the current hall, if any, stays selected.
             string[] titles = new string[Instance.xHall.Count()];
             int i = 0;
             foreach (RestHalls.Item h in Instance.xHall)
@@ -177,6 +175,7 @@ namespace LANTADEX.Pages
             // DisplayActionSheet returns null when the sheet is dismissed without a choice.
             if (action == null)
                 return;
+            Instance.SelectedHall = null;
             foreach (RestHalls.Item h in Instance.xHall)
             {
                 // The hall is matched by name, so the first hall carrying that name wins.
@@ -229,6 +228,9 @@ namespace LANTADEX.Pages
 
         async void RefreshIcons()
         {
+            // Without a loaded menu there are no icons to refresh.
+            if (Instance.xMenu == null)
+                return;
 
             string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Icons");
             if (!Directory.Exists(dir))

@@ -185,8 +185,8 @@ namespace LANTADEX.Pages
             listOrder.ItemsSource = myOrder.Goods();
 
             lblTotal.Text = myOrder.Total().ToString("N2");
-            // The fee and discount rows are only ever made visible here, never hidden again, so
-            // dropping the discount to 0 leaves the old value showing.
+            // The fee row is only ever made visible here; the discount row hides again when the
+            // discount drops to 0.
             if (myOrder.RESp() > 0)
             {
                 lblRESp.Text = myOrder.RESp().ToString("N2");
@@ -198,6 +198,7 @@ namespace LANTADEX.Pages
                 lblDiscount.Text = myOrder.Discount().ToString("N2");
                 stackDiscount.IsVisible = true;
             }
+            else stackDiscount.IsVisible = false;
         }
 
 
@@ -383,15 +384,18 @@ namespace LANTADEX.Pages
             // them with the order at a third of the height.
             if (this.width != width || this.height != height)
             {
+                // The other direction's size request is reset, so a rotation leaves no stale size.
                 if (width > height)
                 {
                     stackMain.Orientation = StackOrientation.Horizontal;
                     frameOrder.WidthRequest = width / 3;
+                    frameOrder.HeightRequest = -1;
                 }
                 else
                 {
                     stackMain.Orientation = StackOrientation.Vertical;
                     frameOrder.HeightRequest = height / 3;
+                    frameOrder.WidthRequest = -1;
                 }
             }
         }
@@ -830,7 +834,7 @@ namespace LANTADEX.Pages
                 linesToPrint.Add("ფასდაკლება: " + salepercent.ToString("N2"));
                 total -= salepercent;
             }
-            linesToPrint.Add("\u001BE\x01\x1B-\x01გადასახდელი თანხა: " + total.ToString("N2") + "\x1B-\x00\u001BE\x01");
+            linesToPrint.Add("\u001BE\x01\x1B-\x01გადასახდელი თანხა: " + total.ToString("N2") + "\x1B-\x00\u001BE\x00");
             switch (payType)
             {
                 case "0":
@@ -878,13 +882,13 @@ namespace LANTADEX.Pages
 
                 curPrinter = Instance.SelectedHall.HallPrinters().FirstOrDefault(i => Instance.ToLatin(i.CatName) == category);
 
-                // A category with no printer, or no printer address, stops the whole loop, so
-                // later categories are not printed either.
+                // A category with no printer, or no printer address, is skipped; later categories
+                // are still printed.
                 if (curPrinter == null)
-                    return;
+                    continue;
 
                 if (String.IsNullOrEmpty(curPrinter.Address))
-                    return;
+                    continue;
 
                 this.PrintOrder(goods, curPrinter, String.Empty);
 
@@ -996,32 +1000,42 @@ namespace LANTADEX.Pages
             // printer and GS V 1 cuts.
             Socket pSocket = new Socket(SocketType.Stream, ProtocolType.IP);
             pSocket.SendTimeout = 1500;
-            // Connect and Send are not inside the try, so a refused connection throws out of this
-            // async void method.
-            pSocket.Connect(printer.Address, printer.Port);
-            List<byte> outputList = new List<byte>();
-
-            foreach (String txt in linesToPrint)
+            // A refused connection or a failed send shows the error; the socket is closed either
+            // way.
+            try
             {
-                outputList.AddRange(Encoding.UTF8.GetBytes(Instance.ToLatin(txt)));
+                pSocket.Connect(printer.Address, printer.Port);
+                List<byte> outputList = new List<byte>();
+
+                foreach (String txt in linesToPrint)
+                {
+                    outputList.AddRange(Encoding.UTF8.GetBytes(Instance.ToLatin(txt)));
+                    outputList.Add(Convert.ToByte(0x0A));
+                }
+
                 outputList.Add(Convert.ToByte(0x0A));
+                outputList.Add(Convert.ToByte(0x0A));
+                outputList.Add(Convert.ToByte(0x0A));
+                outputList.Add(Convert.ToByte(0x0A));
+                outputList.Add(Convert.ToByte(0x0A));
+
+                string GS = Convert.ToString((char)(29));
+                string ESC = Convert.ToString((char)(27));
+                string COMMAND = "";
+                COMMAND = ESC + "@";
+                COMMAND = COMMAND + GS + "V" + (char)(1);
+
+                outputList.AddRange(Encoding.UTF8.GetBytes(COMMAND));
+                pSocket.Send(outputList.ToArray());
             }
-
-            outputList.Add(Convert.ToByte(0x0A));
-            outputList.Add(Convert.ToByte(0x0A));
-            outputList.Add(Convert.ToByte(0x0A));
-            outputList.Add(Convert.ToByte(0x0A));
-            outputList.Add(Convert.ToByte(0x0A));
-
-            string GS = Convert.ToString((char)(29));
-            string ESC = Convert.ToString((char)(27));
-            string COMMAND = "";
-            COMMAND = ESC + "@";
-            COMMAND = COMMAND + GS + "V" + (char)(1);
-
-            outputList.AddRange(Encoding.UTF8.GetBytes(COMMAND));
-            pSocket.Send(outputList.ToArray());
-            pSocket.Close();
+            catch (Exception E)
+            {
+                await Instance.Error(E.Message);
+            }
+            finally
+            {
+                pSocket.Close();
+            }
         }
 
         /// <summary>

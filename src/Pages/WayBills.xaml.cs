@@ -27,9 +27,8 @@ namespace LANTADEX.Pages
         }
         private async void LoadData()
         {
-            // Blocks on the request with .Result, so the UI thread waits until the server answers;
-            // the picker index is sent as the period code.
-            clsResult R = clsResult.Object(enUrlCommand.WayBills, Periods.SelectedIndex.ToString()).Result;
+            // The picker index is sent as the period code.
+            clsResult R = await clsResult.Object(enUrlCommand.WayBills, Periods.SelectedIndex.ToString());
             if (!R.Successed) { await Instance.Error(R.Message); return; }
 
             this.docs = MyWayBills.Instance(R.Items);
@@ -119,7 +118,7 @@ namespace LANTADEX.Pages
             bool answer = await Instance.Ask("თქვენ აირჩიეთ სასაქონლო ზედნადები N " + wb.WAYBILL_NUMBER + Environment.NewLine + wb.BUYER_NAME + Environment.NewLine + wb.END_ADDRESS + Environment.NewLine + Environment.NewLine + "ნამდვილად გინდა სასაქონლო ზედნადების დახურვა?");
             if (!answer) return;
 
-            clsResult R = clsResult.Object(enUrlCommand.CloseWB, wb.ID.ToString()).Result;
+            clsResult R = await clsResult.Object(enUrlCommand.CloseWB, wb.ID.ToString());
             if (!R.Successed) { await Instance.Error(R.Message); return; }
             // Reloads the current period so the closed waybill's new state comes from the server.
             this.LoadData();

@@ -38,8 +38,8 @@ namespace LANTADEX.Popups
             // enables as soon as any amount is typed.
             try { popup.amount = Convert.ToDecimal(StrAmount); } catch { }
             try { popup.konsig = Convert.ToBoolean(StrKonsig); } catch { }
-            // The visibility line runs only when the cashless value fails to convert; on success
-            // btnB keeps whatever SetPayTypes sets later.
+            // A cashless value that fails to convert hides btnB; SetPayTypes shows it only for a
+            // true value.
             try { popup.cashLess = Convert.ToBoolean(StrCashless); } catch (Exception) { popup.btnB.IsVisible = popup.cashLess; }
             popup.A1.Text = popup.amount.ToString("N2");
         }
@@ -112,10 +112,10 @@ namespace LANTADEX.Popups
             {
                 DicItem d = new DicItem(item);
                 if (d.ID == 0) btnC.IsVisible = true;
-                if (d.ID == 1) btnB.IsVisible = true;
+                if (d.ID == 1 & cashLess) btnB.IsVisible = true;
                 if (d.ID == 4) btnU.IsVisible = true;
-                // Consignment appears only when the account allows pay type 2 and the caller
-                // passed a true "K" value.
+                // Non-cash and consignment appear only when the account allows pay type 1 or 2
+                // and the caller passed a true "C" or "K" value.
                 if (d.ID == 2 & konsig) btnK.IsVisible = true;
             }
         }

@@ -79,9 +79,9 @@ namespace LANTADEX.Popups
 
 		private void btnMinus_Clicked(object sender, EventArgs e)
 		{
-			// Convert.ToInt32 turns a null Quantity.Text into 0, but throws on text that is not a
-			// whole number.
-			var Current = Convert.ToInt32(Quantity.Text) - Step;
+			// Empty or non-numeric text counts as 0; a fraction keeps its decimals.
+			decimal.TryParse(Quantity.Text, out decimal Current);
+			Current -= Step;
 			if (Current < 0)
 				Current = 0;
 
@@ -90,7 +90,8 @@ namespace LANTADEX.Popups
 
 		private void btnPlus_Clicked(object sender, EventArgs e)
 		{
-			Quantity.Text = (Convert.ToInt32(Quantity.Text) + Step).ToString();
+			decimal.TryParse(Quantity.Text, out decimal Current);
+			Quantity.Text = (Current + Step).ToString();
 		}
 	}
 }

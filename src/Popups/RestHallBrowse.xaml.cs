@@ -38,7 +38,7 @@ namespace LANTADEX.Popups
 
 			if (Instance.xHall.Count == 1)
 			{
-				firstHall = Instance.xHall.FirstOrDefault();
+				firstHall = Instance.SelectedHall = Instance.xHall.FirstOrDefault();
 				Caption.Text = firstHall.HallName;
 				GetTables();
 			}
@@ -113,7 +113,7 @@ namespace LANTADEX.Popups
 		{
 			List<Classes.RestTables.Item> tables = null;
 
-			var Result = clsResult.Object(enUrlCommand.Tables, Instance.SelectedHall.ID.ToString()).Result;
+			var Result = await clsResult.Object(enUrlCommand.Tables, Instance.SelectedHall.ID.ToString());
 			if (!Result.Successed)
 			{
 				await Instance.Error(Result.Message);
@@ -123,11 +123,12 @@ namespace LANTADEX.Popups
 				tables = Classes.RestTables.Instance(Result.Items);
 			}
 
-			// On a failed request or an empty list, the previously shown tables stay on screen.
+			// The tables are cleared on every answer, so on a failed request or an empty list no
+			// earlier hall's tables stay on screen.
+			myFL.Children.Clear();
 			if (tables == null) return;
 			if (tables.Count() == 0) return;
 
-			myFL.Children.Clear();
 
 			var show = false;
 
@@ -190,7 +191,7 @@ namespace LANTADEX.Popups
 					StackMain.Children.Add(StackTop);
 
 					var StackBottom = new StackLayout();
-					StackTop.VerticalOptions = LayoutOptions.End;
+					StackBottom.VerticalOptions = LayoutOptions.End;
 					StackBottom.Children.Add(new Label { Text = t.UserName, HorizontalTextAlignment = TextAlignment.Center });
 
 					StackMain.Children.Add(StackBottom);
@@ -200,8 +201,7 @@ namespace LANTADEX.Popups
 
 		private async void ChooseHall(object sender, EventArgs e)
 		{
-			// This is cleared before asking, so dismissing the sheet leaves no hall selected.
-			Instance.SelectedHall = null;
+			// Dismissing the sheet keeps the current hall selected.
 			var titles = new string[Instance.xHall.Count()];
 
 			int i = 0;
@@ -214,6 +214,7 @@ namespace LANTADEX.Popups
 
 			// DisplayActionSheet returns null when the sheet is dismissed without a choice.
 			if (action == null) return;
+			Instance.SelectedHall = null;
 
 			foreach (var h in Instance.xHall)
 			{

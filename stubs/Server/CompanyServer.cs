@@ -9,6 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
 using LANTADEX;
@@ -26,6 +27,12 @@ namespace Server
         /// <summary>The data: the registry of organisations, the organisations with their users and forms, and the catalogue.</summary>
         public JObject Data { get; }
         public string Url { get; }
+
+        /// <summary>Reset, requests wait unanswered, as on a slow network, until it is set again.</summary>
+        public ManualResetEventSlim Open { get; } = new ManualResetEventSlim(true);
+
+        /// <summary>The requests taken and not yet answered.</summary>
+        public int Pending;
 
         public CompanyServer(string seedFile, int port)
         {
@@ -66,7 +73,7 @@ namespace Server
         public void Dispose()
         {
             listener.Close();
-            printers.ForEach(p => p.Stop());
+            StopPrinters();
         }
 
         private async Task Listen()
@@ -83,9 +90,11 @@ namespace Server
         private void Answer(HttpListenerContext context)
         {
             JObject answer;
+            Interlocked.Increment(ref Pending);
             try
             {
                 var request = new Request(context.Request);
+                Open.Wait();
                 lock (gate) answer = Dispatch(request);
             }
             catch (Exception ex)
@@ -97,6 +106,7 @@ namespace Server
             context.Response.ContentType = "application/json; charset=utf-8";
             context.Response.OutputStream.Write(body, 0, body.Length);
             context.Response.Close();
+            Interlocked.Decrement(ref Pending);
         }
 
         private JObject Dispatch(Request r)

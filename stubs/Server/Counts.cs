@@ -10,11 +10,8 @@ namespace Server
     {
         private void RegisterCounts()
         {
-            commands[enUrlCommand.InventarDoc] = r =>
-            {
-                var count = Count(r);
-                return Row(new JObject { ["Id"] = count["Id"], ["FormDate"] = count["FormDate"], ["Stock"] = count["Stock"], ["Note"] = count["Note"] });
-            };
+            commands[enUrlCommand.InventarDoc] = r => Rows(Table("Counts").Where(c => (string)c["Id"] == r.P && (string)c["TaxID"] == r.TaxID)
+                .Select(count => new JObject { ["Id"] = count["Id"], ["FormDate"] = count["FormDate"], ["Stock"] = count["Stock"], ["Note"] = count["Note"] }));
             commands[enUrlCommand.InventarItem] = CountItem;
             commands[enUrlCommand.InventarSave] = r =>
             {

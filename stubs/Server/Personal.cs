@@ -35,7 +35,7 @@ namespace Server
                 return new JArray();
             };
             commands[enUrlCommand.ChatMembers] = r => Rows(r.Org(Data)["ChatMembers"].Where(m => (int)m["UserId"] != (int)r.User["UserId"])
-                .Select(m => new JObject { ["Id"] = "u" + m["UserId"], ["ChatId"] = m["UserId"], ["ChatName"] = m["Name"], ["Members"] = "", ["Avator"] = m["Avator"] }));
+                .Select(m => new JObject { ["Id"] = "u" + m["UserId"], ["ChatId"] = m["UserId"], ["ChatName"] = m["Name"], ["Members"] = m["UserId"].ToString(), ["Avator"] = m["Avator"] }));
             commands[enUrlCommand.ChatMessages] = r =>
             {
                 int me = (int)r.User["UserId"];

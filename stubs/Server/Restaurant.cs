@@ -147,6 +147,9 @@ namespace Server
             order["Amount"] = rows + fee - Money(rows * (int)order["Sale"] / 100);
         }
 
+        /// <summary>Switches the receipt printers off: connections to them are refused.</summary>
+        public void StopPrinters() => printers.ForEach(p => p.Stop());
+
         /// <summary>Starts a receipt printer for each printer on this machine that a hall names.</summary>
         private void StartPrinters()
         {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using LANTADEX;
 using Phone;
 using Server;
@@ -13,7 +14,8 @@ using Xunit;
 
 /// <summary>
 /// Each test gets a fresh server stand-in (its seed data) and starts the app in the phone
-/// stand-in, pointed at that server through the app's UserServiceUrl setting.
+/// stand-in, pointed at that server through the app's UserServiceUrl setting, on a phone whose
+/// stored IMEI is the seed users' 304 unless the test gives another.
 /// </summary>
 public abstract class AppTest : IDisposable
 {
@@ -29,9 +31,16 @@ public abstract class AppTest : IDisposable
         Server = CompanyServer.Start(port);
     }
 
-    /// <summary>A handler that threw would have ended the app on a phone.</summary>
+    /// <summary>
+    /// The app first finishes what it is doing (no request left at the server and nothing left
+    /// for the UI thread, for a while), so nothing of it runs on into the next test. A handler
+    /// that threw would have ended the app on a phone.
+    /// </summary>
     public void Dispose()
     {
+        var until = DateTime.UtcNow.AddSeconds(10);
+        for (int quiet = 0; Phone != null && quiet < 3 && DateTime.UtcNow < until; Thread.Sleep(50))
+            quiet = Server.Pending == 0 && Phone.Ui.Invoke(() => { }).Wait(5000) ? quiet + 1 : 0;
         Server.Dispose();
         if (Phone == null) return;
         var errors = Phone.Run(() => { var e = Phone.Ui.Errors.ToList(); Phone.Ui.Errors.Clear(); return e; });
@@ -42,9 +51,11 @@ public abstract class AppTest : IDisposable
     {
         saved = saved ?? new Dictionary<string, object>();
         saved["UserServiceUrl"] = Server.Url;
+        if (!saved.ContainsKey("IMEI")) saved["IMEI"] = "304";
         // Each start is a new app process: nothing cached by an earlier one.
         Instance.xHall = null;
         Instance.SelectedHall = null;
+        Instance.xMenu = null;
         Instance.xChatMembers = null;
         Instance.xChatMessages = null;
         Instance.MinimizedDocs = null;
@@ -86,7 +97,12 @@ public abstract class AppTest : IDisposable
     protected LANTADEX.Pages.Goods PickGoods(LANTADEX.Pages.Document doc, params (string barCode, string quantity, string price)[] lines)
     {
         Toolbar(doc, "საქონელი");
-        var goods = WaitFor<LANTADEX.Pages.Goods>();
+        return Pick(WaitFor<LANTADEX.Pages.Goods>(), lines);
+    }
+
+    protected LANTADEX.Pages.Goods Pick(LANTADEX.Pages.Goods goods, params (string barCode, string quantity, string price)[] lines)
+    {
+        Phone.WaitFor(() => Get<ListView>(goods, "ListViewG").ItemsSource != null);
         foreach (var line in lines)
         {
             Tap(Get<ListView>(goods, "ListViewG"), Rows<LANTADEX.Classes.MyGoods.Item>(goods, "ListViewG").First(g => g.BarCode == line.barCode));
@@ -116,6 +132,23 @@ public abstract class AppTest : IDisposable
         Phone.Run(() => Get<Picker>(doc, "PayTypeID").SelectedIndex = 3);
         Click(doc, "btnSave");
         Phone.WaitFor(() => Phone.CurrentPage == menu);
+    }
+
+    /// <summary>
+    /// Takes the step on the UI thread while the server holds its answers, as a slow network
+    /// would: once a request waits, the UI thread must still be free, as a phone's must be.
+    /// </summary>
+    protected void WhileServerWaits(Action step)
+    {
+        Server.Open.Reset();
+        try
+        {
+            var taken = Phone.Ui.Invoke(step);
+            var until = DateTime.UtcNow.AddSeconds(5);
+            while (Server.Pending == 0 && DateTime.UtcNow < until) Thread.Sleep(20);
+            Assert.True(Server.Pending > 0 && taken.Wait(5000) && Phone.Ui.Invoke(() => { }).Wait(5000), "The UI thread waited for the server.");
+        }
+        finally { Server.Open.Set(); }
     }
 
     /// <summary>Shows the camera an EAN-13 barcode, as the scanner view's camera would.</summary>

@@ -33,9 +33,12 @@ public class DocumentTests : AppTest
         Phone.Run(() => Get<Picker>(doc, "PayTypeID").SelectedIndex = 1);
         Click(doc, "btnSave");
         WaitForDialog("თანხა არ არის მითითებული");
+        Phone.Run(() => Get<Entry>(doc, "DocAmount").Text = "");
+        Click(doc, "btnSave");
+        Phone.WaitFor(() => Phone.Dialogs.Count(d => d.Contains("თანხა არ არის მითითებული")) == 2);
         Phone.Run(() => Get<Entry>(doc, "DocAmount").Text = "8.60");
         Phone.Run(() => Get<Entry>(doc, "iNote").Text = "კარებთან");
-        Click(doc, "btnSave");
+        WhileServerWaits(() => Click(doc, "btnSave"));
 
         Assert.Contains("დოკუმენტი დარეგისტრირდა წარმატებით" + Environment.NewLine + "No: 000002", WaitForDialog("No:"));
         Phone.WaitFor(() => Phone.CurrentPage == menu);
@@ -92,9 +95,12 @@ public class DocumentTests : AppTest
         PickBuyPoint(doc, "ნიკორა");
         Click(doc, "btnSave");
         WaitForDialog("მიუთითეთ თანხა");
+        Phone.Run(() => Get<Entry>(doc, "Amount").Text = "");
+        Click(doc, "btnSave");
+        Phone.WaitFor(() => Phone.Dialogs.Count(d => d.Contains("მიუთითეთ თანხა")) == 2);
 
         Phone.Run(() => Get<Entry>(doc, "Amount").Text = "50");
-        Click(doc, "btnSave");
+        WhileServerWaits(() => Click(doc, "btnSave"));
         WaitForDialog("ოპერაცია დასრულდა წარმატებით");
         Phone.WaitFor(() => Phone.CurrentPage == menu);
         Assert.Equal(100.5m, (decimal)Server.Data["BuyPoints"][0]["Saldo"]);
@@ -108,10 +114,14 @@ public class DocumentTests : AppTest
         var doc = Open(menu, "btnSale");
         Assert.True(Get<DatePicker>(doc, "Delivery").IsVisible);
         PickBuyPoint(doc, "ნიკორა");
-        var goods = PickGoods(doc, ("4860001000043", "5", null));
+        WhileServerWaits(() => Toolbar(doc, "საქონელი"));
+        var goods = Pick(WaitFor<Goods>(), ("4860001000043", "5", null));
         Assert.DoesNotContain(Rows<MyGoods.Item>(goods, "ListViewG"), g => g.GoodsName == "ხაჭაპური იმერული");
         Finish(goods, doc);
-        Finish(PickGoods(doc, ("4860001000043", "6", null)), doc);
+        goods = PickGoods(doc, ("4860001000043", "6", null));
+        // Another group and back reloads the list: the edit stays.
+        Phone.Run(() => { Get<Picker>(goods, "GoodsGroup").SelectedIndex = 1; Get<Picker>(goods, "GoodsGroup").SelectedIndex = 0; });
+        Finish(goods, doc);
         Phone.Run(() => Get<Picker>(doc, "PayTypeID").SelectedIndex = 2);
 
         Phone.Answer(true);
@@ -182,8 +192,9 @@ public class DocumentTests : AppTest
         Menu(Get<ListView>(points, "ListViewB"), nikora, "ვებ-გვერდი");
         Assert.Equal(new[] { "dial 0322100001", "browse http://127.0.0.1/nikora" }, PhoneActions.Actions);
 
-        Menu(Get<ListView>(points, "ListViewB"), nikora, "დათვალიერება");
+        WhileServerWaits(() => Menu(Get<ListView>(points, "ListViewB"), nikora, "დათვალიერება"));
         var card = WaitFor<BuyPointView>();
+        Phone.WaitFor(() => Get<ListView>(card, "ListViewInfo").ItemsSource != null);
         var info = Rows<System.Collections.Generic.KeyValuePair<string, string>>(card, "ListViewInfo");
         Assert.Contains(info, p => p.Key == "ორგანიზაციის დირექტორი / ხელმძღვანელი" && p.Value == "ზურაბ ხარაიშვილი");
         Assert.Contains(info, p => p.Key == "განფასება" && p.Value == "საბითუმო");

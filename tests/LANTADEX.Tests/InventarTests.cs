@@ -26,11 +26,12 @@ public class InventarTests : AppTest
     decimal Stored(string barCode) => (decimal)Server.Data["Counts"][0]["Items"].Single(i => (int)i["GoodsAccID"] == (barCode == "4860001000029" ? 102 : 101))["Quantity"];
 
     [Fact]
-    public void LoadingACountShowsItsDateAndNoteOrTheServersMessage()
+    public void LoadingACountShowsItsDateAndNoteOrThatItIsNotFound()
     {
         var page = OpenCount("999");
         WaitForDialog("აღწერის დოკუმენტი 999 ვერ მოიძებნა");
         Assert.False(Get<StackLayout>(page, "stackGoods").IsVisible);
+        Assert.True(Get<SearchBar>(page, "DocId").IsEnabled);
 
         Search(page, "DocId", "1001");
         Assert.Equal(DateTime.Today.ToString("dd MMMM yyyy"), Get<Label>(page, "DocDate").Text);
@@ -63,6 +64,9 @@ public class InventarTests : AppTest
     {
         var page = OpenCount("1001");
         Search(page, "BarCode", "4860001000029");
+        Phone.Run(() => Get<Entry>(page, "Counted").Text = "");
+        Click(page, "btnSave");
+        WaitForDialog("მიუთითეთ დათვლილი რაოდენობა");
         Phone.Run(() => Get<Entry>(page, "Counted").Text = "10");
         Click(page, "btnSave");
         Phone.WaitFor(() => Get<Entry>(page, "Counted").Text == "0");

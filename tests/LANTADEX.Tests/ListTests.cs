@@ -59,16 +59,29 @@ public class ListTests : AppTest
         Assert.Equal("000003", Get<Entry>(view, "DocN").Text);
         Assert.Equal("20.00", Get<Entry>(view, "DocAmount").Text);
         Assert.Empty(Phone.Run(() => view.ToolbarItems.ToList()));
+
+        // An order the office has not committed yet opens for editing as an order.
+        Phone.Run(() => view.Navigation.PopAsync());
+        Phone.WaitFor(() => Phone.CurrentPage == list);
+        Phone.Run(() => { Server.Data["Documents"].Single(d => (string)d["DocN"] == "000002")["DocTypeID"] = 2; Get<Picker>(list, "DocTypes").SelectedIndex = 2; });
+        Tap(Get<ListView>(list, "ListViewD"), Phone.WaitFor(() => Rows<MyDocList.Item>(list, "ListViewD").SingleOrDefault()));
+        var order = WaitFor<Document>();
+        Assert.Equal("შეკვეთა", order.Title);
+        Assert.True(Get<DatePicker>(order, "Delivery").IsVisible);
     }
 
     [Fact]
     public void WayBillsByPeriodSearchCloseAndOpenTheirBuyPointAndDocument()
     {
         var menu = LogIn();
-        Click(menu, "btnWBs");
+        WhileServerWaits(() => Click(menu, "btnWBs"));
         var bills = WaitFor<WayBills>();
         var periods = Get<Picker>(bills, "Periods");
-        Assert.Equal(new[] { 1, 2, 3, 4 }, new[] { 0, 1, 2, 3 }.Select(p => { Phone.Run(() => periods.SelectedIndex = p); return Rows<MyWayBills.Item>(bills, "ListViewD").Count; }));
+        foreach (var (p, count) in new[] { (0, 1), (1, 2), (2, 3), (3, 4) })
+        {
+            Phone.Run(() => periods.SelectedIndex = p);
+            Phone.WaitFor(() => Get<ListView>(bills, "ListViewD").ItemsSource is System.Collections.IList l && l.Count == count);
+        }
         Assert.Equal("525.75", Get<Span>(bills, "footerTotal").Text);
         Phone.Run(() => Get<SearchBar>(bills, "Search").Text = "ნიკორა");
         Assert.Equal("2", Get<Span>(bills, "footerCount").Text);
@@ -76,13 +89,14 @@ public class ListTests : AppTest
 
         var old = Rows<MyWayBills.Item>(bills, "ListViewD").Single(w => w.ID == 4);
         Phone.Answer(true);
-        Menu(Get<ListView>(bills, "ListViewD"), old, "დახურვა");
+        WhileServerWaits(() => Menu(Get<ListView>(bills, "ListViewD"), old, "დახურვა"));
         Phone.WaitFor(() => Rows<MyWayBills.Item>(bills, "ListViewD").Count == 1);
         Assert.True((bool)Server.Data["WayBills"][3]["Closed"]);
 
         var today = Rows<MyWayBills.Item>(bills, "ListViewD").Single();
         Menu(Get<ListView>(bills, "ListViewD"), today, "სავაჭრო წერტილი");
         var card = WaitFor<BuyPointView>();
+        Phone.WaitFor(() => Get<ListView>(card, "ListViewInfo").ItemsSource != null);
         Assert.Contains(Rows<KeyValuePair<string, string>>(card, "ListViewInfo"), p => p.Value == "მარკეტი ნიკორა");
         Click(card, "btnClose");
         Phone.WaitFor(() => Phone.CurrentPage == bills);
@@ -103,16 +117,16 @@ public class ListTests : AppTest
     public void PriceListByBuyPointGroupAndSearch()
     {
         var menu = LogIn();
-        Click(menu, "btnPrices");
+        WhileServerWaits(() => Click(menu, "btnPrices"));
         var prices = WaitFor<PriceList>();
+        Phone.WaitFor(() => Get<ListView>(prices, "ListViewG").ItemsSource != null);
         Assert.Equal(4, Rows<MyPriceList.Item>(prices, "ListViewG").Count);
         Tap(Get<ListView>(prices, "ListViewB"), Rows<object>(prices, "ListViewB")[0]);
         var points = WaitFor<BuyPoints>();
         Phone.Run(() => Get<SearchBar>(points, "Search").Text = "გუდვილი");
         Tap(Get<ListView>(points, "ListViewB"), Rows<object>(points, "ListViewB").Single());
-        Phone.WaitFor(() => Phone.CurrentPage == prices);
-
-        Assert.Equal(new[] { 1.45m, 2.00m, 5.50m, 1.00m }, Rows<MyPriceList.Item>(prices, "ListViewG").Select(p => p.Price));
+        Phone.WaitFor(() => Phone.CurrentPage == prices && Get<ListView>(prices, "ListViewG").ItemsSource is IEnumerable<MyPriceList.Item> rows
+            && rows.Select(p => p.Price).SequenceEqual(new[] { 1.45m, 2.00m, 5.50m, 1.00m }));
         Assert.Equal("4860001000012   ფოტო", Rows<MyPriceList.Item>(prices, "ListViewG")[0].BarCodeString);
         Phone.Run(() => Get<SearchBar>(prices, "Search").Text = "შოთი");
         Assert.Equal("1", Get<Span>(prices, "footerCount").Text);
@@ -144,8 +158,10 @@ public class ListTests : AppTest
         Assert.Same(search, Phone.CurrentPage);
 
         Toolbar(search, "კამერა");
-        Scan(Get<ZXing.Net.Mobile.Forms.ZXingScannerView>(search, "myScaner"), "4860001000012");
+        // Two frames read before the first result reaches the page: one search, and the scanner stays off.
+        Phone.Run(() => { for (int i = 0; i < 2; i++) Scan(Get<ZXing.Net.Mobile.Forms.ZXingScannerView>(search, "myScaner"), "4860001000012"); });
         var view = WaitFor<GoodsView>();
+        Assert.Single(Phone.Run(() => search.Navigation.ModalStack.OfType<GoodsView>().ToList()));
         Assert.Equal("4860001000012", Get<SearchBar>(search, "BarCode").Text);
         Assert.False(Get<ZXing.Net.Mobile.Forms.ZXingScannerView>(search, "myScaner").IsScanning);
 

@@ -31,14 +31,15 @@ public class LoginTests : AppTest
     [Fact]
     public void UnknownImeiShowsTheServersMessageAndStaysOnLogin()
     {
-        var login = StartApp();
-        Phone.Run(() => Get<Entry>(login, "Imei").Text = "999");
+        var login = StartApp(new Dictionary<string, object> { ["IMEI"] = "999" });
+        Assert.Equal("999", Get<Entry>(login, "Imei").Text);
         Click(login, "btnLogin");
 
         Assert.Contains("მომხმარებელი ვერ მოიძებნა: 000000000 / 999", WaitForDialog("ვწუხვართ"));
         Assert.Same(login, Phone.CurrentPage);
         Assert.True(Get<StackLayout>(login, "stackLogin").IsVisible);
         Assert.False(Phone.App.Properties.ContainsKey("TaxID"));
+        Assert.Equal("999", Phone.App.Properties["IMEI"]);
     }
 
     [Fact]
@@ -91,6 +92,11 @@ public class LoginTests : AppTest
         Phone.WaitFor(() => Instance.ServiceDomain == "http://127.0.0.1:1/other/api.ashx");
         Assert.Equal("http://127.0.0.1:1/other/api.ashx", Phone.App.Properties["UserServiceUrl"]);
         Assert.Equal("127.0.0.1:1/other", Get<Label>(login, "linkServiceUrl").Text);
+
+        Phone.Answer("");
+        Phone.Run(() => ((TapGestureRecognizer)Get<Label>(login, "linkServiceUrl").GestureRecognizers[0]).SendTapped(Get<Label>(login, "linkServiceUrl")));
+        Phone.WaitFor(() => Get<Label>(login, "linkServiceUrl").Text == "___");
+        Assert.StartsWith("https://", Instance.ServiceDomain);
 
         Phone.Answer(Server.Url);
         Phone.Run(() => ((TapGestureRecognizer)Get<Label>(login, "linkServiceUrl").GestureRecognizers[0]).SendTapped(Get<Label>(login, "linkServiceUrl")));

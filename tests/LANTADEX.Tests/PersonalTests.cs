@@ -69,6 +69,8 @@ public class PersonalTests : AppTest
         Phone.Run(() => { search.Text = "ab"; search.OnSearchButtonPressed(); });
         Assert.True(Get<Label>(contacts, "lblAction").IsVisible);
         Assert.False(Get<Frame>(contacts, "frmResult").IsVisible);
+        Phone.Run(() => { search.Text = "   "; search.OnSearchButtonPressed(); });
+        WaitForDialog("მიუთითეთ მინიმუმ 3 სიმბოლო");
 
         Phone.Run(() => { search.Text = "599"; search.OnSearchButtonPressed(); });
         Assert.Equal("1", Get<Span>(contacts, "footerCount").Text);
@@ -76,14 +78,15 @@ public class PersonalTests : AppTest
         var nikora = Rows<Contacts.Contact>(contacts, "ListView").Single();
         Assert.Equal("2 კონტაქტი", nikora.ContactsStr);
 
-        PhoneActions.Actions.Clear();
-        Phone.Answer("ნანა");
-        Phone.Run(() =>
+        void CallPerson() => Phone.Run(() =>
         {
             var cell = (ViewCell)Get<ListView>(contacts, "ListView").ItemTemplate.CreateContent();
             cell.BindingContext = nikora;
             Descendants(cell.View).OfType<Button>().Single().SendClicked();
         });
+        PhoneActions.Actions.Clear();
+        Phone.Answer("ნანა");
+        CallPerson();
         Phone.WaitFor(() => PhoneActions.Actions.Count == 1);
         Menu(Get<ListView>(contacts, "ListView"), nikora, "ვებ-გვერდი");
         Assert.Equal(new[] { "dial 599222222", "browse http://127.0.0.1/nikora" }, PhoneActions.Actions);
@@ -92,11 +95,14 @@ public class PersonalTests : AppTest
         Toolbar(contacts, "ჩარიცხვა");
         var trans = WaitFor<FinTrans>();
         Assert.Equal("შპს ნიკორა", Get<Label>(trans, "CreditName").Text);
-        Phone.Run(() => Get<Entry>(trans, "Amount").Text = "ას");
         Toolbar(trans, "შენახვა");
         WaitForDialog("მიუთითე ჩარიცხული თანხის ოდენობა");
-        Phone.Run(() => { Get<Entry>(trans, "Amount").Text = "150"; Get<Entry>(trans, "iNote").Text = "ავანსი"; });
+        Phone.Run(() => Get<Entry>(trans, "Amount").Text = "ას");
         Toolbar(trans, "შენახვა");
+        Phone.WaitFor(() => Phone.Dialogs.Count(d => d.Contains("მიუთითე ჩარიცხული თანხის ოდენობა")) == 2);
+        Assert.Empty(Server.Data["FinTrans"]);
+        Phone.Run(() => { Get<Entry>(trans, "Amount").Text = "150"; Get<Entry>(trans, "iNote").Text = "ავანსი"; });
+        WhileServerWaits(() => Toolbar(trans, "შენახვა"));
         Phone.WaitFor(() => Phone.CurrentPage == contacts);
         var saved = Server.Data["FinTrans"].Single();
         Assert.Equal(new[] { "1210-1", "204566789", "150", "ავანსი" }, new[] { "Debit", "Credit", "Amount", "Note" }.Select(f => (string)saved[f]));
@@ -104,18 +110,25 @@ public class PersonalTests : AppTest
         Phone.Run(() => { search.Text = "ბერიძე"; search.OnSearchButtonPressed(); });
         Tap(Get<ListView>(contacts, "ListView"), Rows<Contacts.Contact>(contacts, "ListView").Single());
         Assert.Empty(Phone.Run(() => contacts.ToolbarItems.ToList()));
+
+        Server.Dispose();
+        CallPerson();
+        WaitForDialog("ვერ მოხერხდა სერვერთან დაკავშირება");
     }
 
     [Fact]
     public void ChatShowsTheMessagesWithTheTappedMember()
     {
         var menu = LogIn();
-        Click(menu, "btnChat");
+        WhileServerWaits(() => Click(menu, "btnChat"));
         var members = WaitFor<ChatMembers>();
+        Phone.WaitFor(() => Get<ListView>(members, "ListViewMembers").ItemsSource != null);
         Assert.Equal(new[] { "ოფისი", "საწყობი" }, Rows<MyChatMembers.Item>(members, "ListViewMembers").Select(m => m.ChatName));
 
-        Tap(Get<ListView>(members, "ListViewMembers"), Rows<MyChatMembers.Item>(members, "ListViewMembers")[0]);
+        WhileServerWaits(() => Tap(Get<ListView>(members, "ListViewMembers"), Rows<MyChatMembers.Item>(members, "ListViewMembers")[0]));
         var chat = WaitFor<ChatMessages>();
+        Phone.WaitFor(() => Get<ListView>(chat, "ListViewMessages").ItemsSource != null);
+        // Each message once, though the member's Members text and its chat ID both name it.
         var messages = Rows<MyChatMessages.Item>(chat, "ListViewMessages");
         Assert.Equal(new[] { "დილა მშვიდობისა, გეგმა გაიზარდა", "გასაგებია" }, messages.Select(m => m.MessageT));
         Assert.Equal(new[] { false, true }, messages.Select(m => m.ItIsMy));

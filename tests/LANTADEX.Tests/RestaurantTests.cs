@@ -15,7 +15,7 @@ public class RestaurantTests : AppTest
         Phone.Answer(hall);
         Click(menu, "btnRestHall");
         var page = WaitFor<RestHall>();
-        Phone.WaitFor(() => page.Title == hall);
+        Phone.WaitFor(() => page.Title == hall && Tiles(page, "myFL").Length > 0);
         return page;
     }
 
@@ -23,11 +23,11 @@ public class RestaurantTests : AppTest
     string[][] Tiles(Element page, string layout) => Phone.Run(() => Get<FlexLayout>(page, layout).Children
         .Select(f => Descendants(f).OfType<Label>().Select(l => l.Text).ToArray()).ToArray());
 
-    void TapTile(Element page, string layout, string text) => Phone.Run(() =>
+    void TapTile(Element page, string layout, string text)
     {
-        var tile = Get<FlexLayout>(page, layout).Children.First(f => Descendants(f).OfType<Label>().First().Text == text);
-        ((TapGestureRecognizer)tile.GestureRecognizers[0]).SendTapped(tile);
-    });
+        var tile = Phone.WaitFor(() => Get<FlexLayout>(page, layout).Children.FirstOrDefault(f => Descendants(f).OfType<Label>().First().Text == text));
+        Phone.Run(() => ((TapGestureRecognizer)tile.GestureRecognizers[0]).SendTapped(tile));
+    }
 
     RestTable OpenTable(RestHall hall, string n)
     {
@@ -61,15 +61,21 @@ public class RestaurantTests : AppTest
     public void HallsOpenBySheetOrAtOnceSwipeAndRefreshIcons()
     {
         var menu = LogIn();
-        var hall = OpenHall(menu, "მთავარი დარბაზი");
+        Click(menu, "btnRestHall");
+        var hall = WaitFor<RestHall>();
+        // The sheet dismissed: no hall and no menu yet, so refreshing the icons does nothing.
+        Toolbar(hall, Phone.Run(() => hall.ToolbarItems[0].Text));
+        Phone.Answer("მთავარი დარბაზი");
+        Toolbar(hall, "დარბაზი");
+        Phone.WaitFor(() => hall.Title == "მთავარი დარბაზი" && Tiles(hall, "myFL").Length > 0);
         Assert.Contains("sheet [აირჩიეთ დარბაზი] მთავარი დარბაზი | ტერასა -> მთავარი დარბაზი", Phone.Dialogs);
         var tiles = Tiles(hall, "myFL");
         Assert.Equal(new[] { "1", "", "" }, tiles[0]);
         Assert.Equal(new[] { "2", "33.00", "გიორგი" }, tiles[1]);
 
-        Phone.Run(() => Get<SwipeGestureRecognizer>(hall, "leftSwipeRec").SendSwiped(Get<FlexLayout>(hall, "myFL"), SwipeDirection.Left));
+        WhileServerWaits(() => Get<SwipeGestureRecognizer>(hall, "leftSwipeRec").SendSwiped(Get<FlexLayout>(hall, "myFL"), SwipeDirection.Left));
         Assert.Equal("ტერასა", hall.Title);
-        Assert.Equal(2, Tiles(hall, "myFL").Length);
+        Phone.WaitFor(() => Tiles(hall, "myFL").Length == 2);
         Phone.Run(() => Get<SwipeGestureRecognizer>(hall, "rightSwipeRec").SendSwiped(Get<FlexLayout>(hall, "myFL"), SwipeDirection.Right));
         Assert.Equal("მთავარი დარბაზი", hall.Title);
 
@@ -83,7 +89,7 @@ public class RestaurantTests : AppTest
         Click(menu, "btnRestHall");
         hall = WaitFor<RestHall>();
         Assert.Equal("Bar Hall", hall.Title);
-        Assert.Equal(new[] { "1", "", "" }, Tiles(hall, "myFL")[0]);
+        Assert.Equal(new[] { "1", "", "" }, Phone.WaitFor(() => Tiles(hall, "myFL").FirstOrDefault()));
         var table = OpenTable(hall, "1");
         Assert.Equal(new[] { "sachmeli", "sasmeli" }, Tiles(table, "flexMenu").Select(t => t[0]));
         Toolbar(table, "Discount");
@@ -106,6 +112,8 @@ public class RestaurantTests : AppTest
         Phone.Answer("რაოდენობის შეცვლა");
         Tap(Get<ListView>(table, "listOrder"), rows[0]);
         var quantity = Popup<RestGoodsInfo>();
+        Phone.Run(() => { Get<Entry>(quantity, "Quantity").Text = "2.5"; Get<ImageButton>(quantity, "btnPlus").SendClicked(); });
+        Assert.Equal("3.5", Get<Entry>(quantity, "Quantity").Text);
         Phone.Run(() => { Get<Entry>(quantity, "Quantity").Text = "10"; quantity.ConfirmAttendanceClicked(null, null); });
         Phone.WaitFor(() => Rows<RestOrder.Item>(table, "listOrder")[0].Quantity == 10);
 
@@ -164,11 +172,31 @@ public class RestaurantTests : AppTest
         Phone.WaitFor(() => Phone.CurrentPage == hall);
         Phone.Run(() => Get<SwipeGestureRecognizer>(hall, "leftSwipeRec").SendSwiped(Get<FlexLayout>(hall, "myFL"), SwipeDirection.Left));
         table = OpenTable(hall, "1");
+        AddGoods(table, "საჭმელი", "ცხელი კერძები", "ხინკალი");
         AddGoods(table, "სასმელი", "სასმელები", "ლიმონათი ზედაზენი 0.5");
         Toolbar(table, "ბეჭდვა");
         var receipt = Phone.WaitFor(() => Server.Printed.FirstOrDefault());
         Assert.Contains("tsinastsari qvitari", receipt);
         Assert.Contains("3.00", receipt);
+
+        // The terrace has no kitchen printer for food: the drinks ticket prints all the same.
+        Click(table, "btnSave");
+        var ticket = Phone.WaitFor(() => Server.Printed.Skip(1).FirstOrDefault());
+        Assert.Contains("limonati", ticket);
+        Assert.DoesNotContain("xinkali", ticket);
+        Phone.WaitFor(() => Phone.CurrentPage == hall);
+
+        Server.StopPrinters();
+        table = OpenTable(hall, "1");
+        Toolbar(table, "ბეჭდვა");
+        WaitForDialog("Connection refused");
+
+        // Without the server no hall's tables load: the error shows and no earlier tiles stay.
+        Server.Dispose();
+        Phone.Run(() => table.Navigation.PopAsync());
+        Phone.Run(() => Get<SwipeGestureRecognizer>(hall, "rightSwipeRec").SendSwiped(Get<FlexLayout>(hall, "myFL"), SwipeDirection.Right));
+        Phone.WaitFor(() => hall.Title == "მთავარი დარბაზი" && Tiles(hall, "myFL").Length == 0);
+        WaitForDialog("ვერ მოხერხდა სერვერთან დაკავშირება");
     }
 
     [Fact]
@@ -179,6 +207,7 @@ public class RestaurantTests : AppTest
         var table = OpenTable(hall, "2");
         Toolbar(table, "მაგიდის შეცვლა");
         var browse = Popup<RestHallBrowse>();
+        Phone.WaitFor(() => Tiles(browse, "myFL").Length > 0);
         Assert.Equal(new[] { "1", "3", "4" }, Tiles(browse, "myFL").Select(t => t[0]));
         TapTile(browse, "myFL", "3");
         Phone.WaitFor(() => Phone.CurrentPage == table);
@@ -192,6 +221,7 @@ public class RestaurantTests : AppTest
         Phone.Answer("მაგიდაზე გადატანა");
         Tap(Get<ListView>(table, "listOrder"), Rows<RestOrder.Item>(table, "listOrder").Single());
         browse = Popup<RestHallBrowse>();
+        Phone.WaitFor(() => Tiles(browse, "myFL").Length > 0);
         Assert.Equal(new[] { "3" }, Tiles(browse, "myFL").Select(t => t[0]));
         TapTile(browse, "myFL", "3");
         Phone.WaitFor(() => Phone.CurrentPage == hall);
