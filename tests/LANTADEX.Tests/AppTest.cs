@@ -32,15 +32,20 @@ public abstract class AppTest : IDisposable
     }
 
     /// <summary>
-    /// The app first finishes what it is doing (no request left at the server and nothing left
-    /// for the UI thread, for a while), so nothing of it runs on into the next test. A handler
-    /// that threw would have ended the app on a phone.
+    /// Lets the app finish what it is doing (no request left at the server and nothing left for
+    /// the UI thread, for a while), so nothing of it runs on into the next start or test.
     /// </summary>
-    public void Dispose()
+    void Settle()
     {
         var until = DateTime.UtcNow.AddSeconds(10);
         for (int quiet = 0; Phone != null && quiet < 3 && DateTime.UtcNow < until; Thread.Sleep(50))
             quiet = Server.Pending == 0 && Phone.Ui.Invoke(() => { }).Wait(5000) ? quiet + 1 : 0;
+    }
+
+    /// <summary>A handler that threw would have ended the app on a phone.</summary>
+    public void Dispose()
+    {
+        Settle();
         Server.Dispose();
         if (Phone == null) return;
         var errors = Phone.Run(() => { var e = Phone.Ui.Errors.ToList(); Phone.Ui.Errors.Clear(); return e; });
@@ -49,6 +54,7 @@ public abstract class AppTest : IDisposable
 
     protected Page StartApp(Dictionary<string, object> saved = null)
     {
+        Settle();
         saved = saved ?? new Dictionary<string, object>();
         saved["UserServiceUrl"] = Server.Url;
         if (!saved.ContainsKey("IMEI")) saved["IMEI"] = "304";
