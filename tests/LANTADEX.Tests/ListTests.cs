@@ -60,7 +60,7 @@ public class ListTests : AppTest
         Assert.Equal("20.00", Get<Entry>(view, "DocAmount").Text);
         Assert.Empty(Phone.Run(() => view.ToolbarItems.ToList()));
 
-        // An order the office has not committed yet opens for editing as an order.
+        // An uncommitted order (the saved sale, made an order at the office) opens for editing as an order.
         Phone.Run(() => view.Navigation.PopAsync());
         Phone.WaitFor(() => Phone.CurrentPage == list);
         Phone.Run(() => { Server.Data["Documents"].Single(d => (string)d["DocN"] == "000002")["DocTypeID"] = 2; Get<Picker>(list, "DocTypes").SelectedIndex = 2; });
