@@ -1,5 +1,6 @@
 // Part of the company server stand-in: stock counts.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using LANTADEX;
 using Newtonsoft.Json.Linq;
@@ -10,8 +11,7 @@ namespace Server
     {
         private void RegisterCounts()
         {
-            commands[enUrlCommand.InventarDoc] = r => Rows(Table("Counts").Where(c => (string)c["Id"] == r.P && (string)c["TaxID"] == r.TaxID)
-                .Select(count => new JObject { ["Id"] = count["Id"], ["FormDate"] = count["FormDate"], ["Stock"] = count["Stock"], ["Note"] = count["Note"] }));
+            commands[enUrlCommand.InventarDoc] = r => Rows(Counts(r).Select(count => new JObject { ["Id"] = count["Id"], ["FormDate"] = count["FormDate"], ["Stock"] = count["Stock"], ["Note"] = count["Note"] }));
             commands[enUrlCommand.InventarItem] = CountItem;
             commands[enUrlCommand.InventarSave] = r =>
             {
@@ -31,7 +31,10 @@ namespace Server
             };
         }
 
-        private JObject Count(Request r) => (JObject)Table("Counts").FirstOrDefault(c => (string)c["Id"] == r.P && (string)c["TaxID"] == r.TaxID)
+        /// <summary>The organisation's counts with the number p: one, or none for an unknown number.</summary>
+        private IEnumerable<JObject> Counts(Request r) => Table("Counts").Cast<JObject>().Where(c => (string)c["Id"] == r.P && (string)c["TaxID"] == r.TaxID);
+
+        private JObject Count(Request r) => Counts(r).FirstOrDefault()
             ?? throw new RefusedException($"აღწერის დოკუმენტი {r.P} ვერ მოიძებნა");
 
         /// <summary>

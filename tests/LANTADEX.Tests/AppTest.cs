@@ -108,7 +108,7 @@ public abstract class AppTest : IDisposable
 
     protected LANTADEX.Pages.Goods Pick(LANTADEX.Pages.Goods goods, params (string barCode, string quantity, string price)[] lines)
     {
-        Phone.WaitFor(() => Get<ListView>(goods, "ListViewG").ItemsSource != null);
+        WaitForRows(goods, "ListViewG");
         foreach (var line in lines)
         {
             Tap(Get<ListView>(goods, "ListViewG"), Rows<LANTADEX.Classes.MyGoods.Item>(goods, "ListViewG").First(g => g.BarCode == line.barCode));
@@ -189,4 +189,7 @@ public abstract class AppTest : IDisposable
     protected T WaitFor<T>() where T : Page => (T)Phone.WaitFor(() => Phone.CurrentPage as T);
 
     protected string WaitForDialog(string part) => Phone.WaitFor(() => Phone.Dialogs.FirstOrDefault(d => d.Contains(part)));
+
+    /// <summary>Waits until the list, filled from the server's answer, has rows to show.</summary>
+    protected void WaitForRows(Element page, string list) => Phone.WaitFor(() => Get<ListView>(page, list).ItemsSource != null);
 }

@@ -194,7 +194,7 @@ public class DocumentTests : AppTest
 
         WhileServerWaits(() => Menu(Get<ListView>(points, "ListViewB"), nikora, "დათვალიერება"));
         var card = WaitFor<BuyPointView>();
-        Phone.WaitFor(() => Get<ListView>(card, "ListViewInfo").ItemsSource != null);
+        WaitForRows(card, "ListViewInfo");
         var info = Rows<System.Collections.Generic.KeyValuePair<string, string>>(card, "ListViewInfo");
         Assert.Contains(info, p => p.Key == "ორგანიზაციის დირექტორი / ხელმძღვანელი" && p.Value == "ზურაბ ხარაიშვილი");
         Assert.Contains(info, p => p.Key == "განფასება" && p.Value == "საბითუმო");

@@ -96,7 +96,7 @@ public class ListTests : AppTest
         var today = Rows<MyWayBills.Item>(bills, "ListViewD").Single();
         Menu(Get<ListView>(bills, "ListViewD"), today, "სავაჭრო წერტილი");
         var card = WaitFor<BuyPointView>();
-        Phone.WaitFor(() => Get<ListView>(card, "ListViewInfo").ItemsSource != null);
+        WaitForRows(card, "ListViewInfo");
         Assert.Contains(Rows<KeyValuePair<string, string>>(card, "ListViewInfo"), p => p.Value == "მარკეტი ნიკორა");
         Click(card, "btnClose");
         Phone.WaitFor(() => Phone.CurrentPage == bills);
@@ -119,7 +119,7 @@ public class ListTests : AppTest
         var menu = LogIn();
         WhileServerWaits(() => Click(menu, "btnPrices"));
         var prices = WaitFor<PriceList>();
-        Phone.WaitFor(() => Get<ListView>(prices, "ListViewG").ItemsSource != null);
+        WaitForRows(prices, "ListViewG");
         Assert.Equal(4, Rows<MyPriceList.Item>(prices, "ListViewG").Count);
         Tap(Get<ListView>(prices, "ListViewB"), Rows<object>(prices, "ListViewB")[0]);
         var points = WaitFor<BuyPoints>();

@@ -122,12 +122,12 @@ public class PersonalTests : AppTest
         var menu = LogIn();
         WhileServerWaits(() => Click(menu, "btnChat"));
         var members = WaitFor<ChatMembers>();
-        Phone.WaitFor(() => Get<ListView>(members, "ListViewMembers").ItemsSource != null);
+        WaitForRows(members, "ListViewMembers");
         Assert.Equal(new[] { "ოფისი", "საწყობი" }, Rows<MyChatMembers.Item>(members, "ListViewMembers").Select(m => m.ChatName));
 
         WhileServerWaits(() => Tap(Get<ListView>(members, "ListViewMembers"), Rows<MyChatMembers.Item>(members, "ListViewMembers")[0]));
         var chat = WaitFor<ChatMessages>();
-        Phone.WaitFor(() => Get<ListView>(chat, "ListViewMessages").ItemsSource != null);
+        WaitForRows(chat, "ListViewMessages");
         // Each message once, though the member's Members text and its chat ID both name it.
         var messages = Rows<MyChatMessages.Item>(chat, "ListViewMessages");
         Assert.Equal(new[] { "დილა მშვიდობისა, გეგმა გაიზარდა", "გასაგებია" }, messages.Select(m => m.MessageT));
