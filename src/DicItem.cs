@@ -6,12 +6,12 @@ namespace LANTADEX
     {
         public int ID { get; set; }
         public string Name { get; set; }
-        private string[] columnSpearator = { "|" };
+        private string[] columnSeparator = { "|" };
 
         public DicItem(string line)
         {
-            ID = Convert.ToInt32(line.Split(columnSpearator, StringSplitOptions.RemoveEmptyEntries)[0]);
-            Name = line.Split(columnSpearator, StringSplitOptions.RemoveEmptyEntries)[1];
+            ID = Convert.ToInt32(line.Split(columnSeparator, StringSplitOptions.RemoveEmptyEntries)[0]);
+            Name = line.Split(columnSeparator, StringSplitOptions.RemoveEmptyEntries)[1];
         }
 
         public DicItem(int id, string name)

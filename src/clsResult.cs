@@ -60,10 +60,10 @@ public class clsResult
         // that fails or times out gives a failed result instead of an exception.
         try
         {
-            using (HttpResponseMessage responce = await Client.PostAsync(url, con).ConfigureAwait(false))
+            using (HttpResponseMessage response = await Client.PostAsync(url, con).ConfigureAwait(false))
             {
-                status = responce.StatusCode;
-                result = await responce.Content.ReadAsStringAsync().ConfigureAwait(false);
+                status = response.StatusCode;
+                result = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
             }
         }
         catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException)

@@ -64,7 +64,7 @@ namespace LANTADEX.Classes
                 get
                 {
                     // Multiplier that gives credit amounts a minus sign.
-                    int type = -1;
+                    int sign = -1;
 
                     try
                     {
@@ -80,7 +80,7 @@ namespace LANTADEX.Classes
                     try
                     {
                         if (CreditGEL > 0)
-                            return (CreditGEL * type)?.ToString("N2");
+                            return (CreditGEL * sign)?.ToString("N2");
                     }
                     catch
                     {

@@ -34,12 +34,12 @@ namespace LANTADEX.Classes
                 // the document's total does; e.g. 6 × 1.40 gives "8.40 ₾". No goods list gives
                 // empty text.
                 if (this.DocGoods == null) return string.Empty;
-                decimal SCa = 0;
+                decimal sum = 0;
                 foreach (MyGoods.Item x in this.DocGoods)
                 {
-                    SCa += Math.Round(x.QuantityR * x.Price, 2, MidpointRounding.AwayFromZero);
+                    sum += Math.Round(x.QuantityR * x.Price, 2, MidpointRounding.AwayFromZero);
                 }
-                return SCa.ToString("N2") + " ₾";
+                return sum.ToString("N2") + " ₾";
             }
         }
         /// <summary>

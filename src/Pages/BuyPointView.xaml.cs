@@ -68,11 +68,11 @@ namespace LANTADEX.Pages
             if (R.Value("Photo") == null) return;
             if (!string.IsNullOrEmpty(R.Value("Photo"))) frmPhoto.IsVisible = true;
 
-            byte[] xx = Convert.FromBase64String(R.Value("Photo"));
+            byte[] photo = Convert.FromBase64String(R.Value("Photo"));
 
 
 
-            Stream strm = new MemoryStream(xx);
+            Stream strm = new MemoryStream(photo);
 
             // The lambda returns the same stream each time it is called.
             imagePhoto.Source = ImageSource.FromStream(() =>  strm);

@@ -6,7 +6,7 @@ namespace LANTADEX.Pages
     {
         public int ID { get; set; }
         public string Name { get; set; }
-        private string[] columnSpearator = new string[] { "|" };
+        private string[] columnSeparator = new string[] { "|" };
 
         /// <summary>
         /// формат строки {"8|Поставщик электроэнергии"},
@@ -15,8 +15,8 @@ namespace LANTADEX.Pages
         {
             // Text before the first "|" must parse as an int, or Convert.ToInt32 throws.
             // RemoveEmptyEntries skips a leading "|", and fewer than two parts throws.
-            ID = Convert.ToInt32(line.Split(columnSpearator, StringSplitOptions.RemoveEmptyEntries)[0]);
-            Name = line.Split(columnSpearator, StringSplitOptions.RemoveEmptyEntries)[1];
+            ID = Convert.ToInt32(line.Split(columnSeparator, StringSplitOptions.RemoveEmptyEntries)[0]);
+            Name = line.Split(columnSeparator, StringSplitOptions.RemoveEmptyEntries)[1];
         }
         public DicItem(int id, string name)
         {

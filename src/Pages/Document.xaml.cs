@@ -345,10 +345,10 @@ namespace LANTADEX.Pages
         private async void MakePay()
         {
             // An empty or non-numeric amount counts as 0, which is refused below.
-            decimal.TryParse(Amount.Text, out decimal AmounValue);
+            decimal.TryParse(Amount.Text, out decimal AmountValue);
 
            
-            if (AmounValue <= 0 && DocType == enDocType.Payment)
+            if (AmountValue <= 0 && DocType == enDocType.Payment)
             {
                 await Instance.Show("მიუთითეთ თანხა");
                 Amount.Focus();
@@ -397,9 +397,9 @@ namespace LANTADEX.Pages
 
             // DocAmount only holds a value when it is visible, which is a sale with the second
             // payment type; empty or non-numeric text counts as 0.
-            decimal.TryParse(DocAmount.Text, out decimal AmounValue);
+            decimal.TryParse(DocAmount.Text, out decimal AmountValue);
 
-            if (PayTypeID.SelectedIndex == 1 && AmounValue <= 0 && DocType == enDocType.Sale)
+            if (PayTypeID.SelectedIndex == 1 && AmountValue <= 0 && DocType == enDocType.Sale)
             {
                 await Instance.Show("თანხა არ არის მითითებული");
                 btnSave.IsEnabled = true;
@@ -420,7 +420,7 @@ namespace LANTADEX.Pages
             string _Latitude = "0";
             string _Longitude = "0";
             string _Note = iNote.Text;
-            string _Payed = AmounValue.ToString();
+            string _Payed = AmountValue.ToString();
 
             if (DocType == enDocType.Return) _ListB = ((DicItem)ReturnReason.SelectedItem).ID.ToString();
             if (DocType != enDocType.Return) _StatusA = ((DicItem)PayTypeID.SelectedItem).ID.ToString();

@@ -251,15 +251,15 @@ namespace LANTADEX.Pages
             }
         }
 
-        void RefreshListByDocGoods(Classes.MyGoods.Item choosedGoods)
+        void RefreshListByDocGoods(Classes.MyGoods.Item chosenGoods)
         {
             int loopVar = 0;
             foreach (Classes.MyGoods.Item g in goodsList)
             {
-                if (g.GoodsAccID == choosedGoods.GoodsAccID)
+                if (g.GoodsAccID == chosenGoods.GoodsAccID)
                 {
-                    g.QuantityR = choosedGoods.QuantityR;
-                    g.Price = choosedGoods.Price;
+                    g.QuantityR = chosenGoods.QuantityR;
+                    g.Price = chosenGoods.Price;
                     goodsList[loopVar] = g.Clone;
                     break;
                 }

@@ -76,8 +76,8 @@ namespace LANTADEX.Pages
 
         private void ToolbarItem_Clicked(object sender, EventArgs e)
         {
-            // Reads IsVisible before line 152 flips it, so scanning starts exactly when the view
-            // is being shown and stops when it is hidden.
+            // Reads IsVisible before the next line flips it, so scanning starts exactly when the
+            // view is being shown and stops when it is hidden.
             myScaner.IsScanning = !myScaner.IsVisible;
             myScaner.IsVisible = !myScaner.IsVisible;
         }

@@ -120,17 +120,17 @@ namespace LANTADEX.Pages
             // marshalled to the main thread.
             Device.BeginInvokeOnMainThread(() =>
             {
-                var ResultWasFound = result.Text;
+                var scanned = result.Text;
 
                 try
                 {
                     // A scan is accepted only when the barcode field is empty or holds the same
                     // code, so a second scan of the current product adds to its count; any other
                     // code is refused with a long vibration.
-                    if (String.IsNullOrEmpty(BarCode.Text) || BarCode.Text.Equals(ResultWasFound))
+                    if (String.IsNullOrEmpty(BarCode.Text) || BarCode.Text.Equals(scanned))
                     {
                         Xamarin.Essentials.Vibration.Vibrate(200);
-                        BarCode.Text = ResultWasFound;
+                        BarCode.Text = scanned;
                         BarCode_SearchButtonPressed(null, null);
                     }
                     else

@@ -48,7 +48,7 @@ namespace LANTADEX.Pages
             /************  Tap - 7ჯერ IMEI-ის შეცვლა  ********************/
             TapLogo.Tapped += (s, e) =>
             {
-                TapedLogo();
+                TappedLogo();
             };
 
             if (string.IsNullOrEmpty(TaxID.Text))
@@ -56,7 +56,7 @@ namespace LANTADEX.Pages
         }
         int taps = 0;
 
-        private async void TapedLogo()
+        private async void TappedLogo()
         {
             taps++;
             if (taps < 7) return;

@@ -88,7 +88,7 @@ namespace LANTADEX.Pages
         {
             // The menu is loaded first, so a table tapped on the drawn tiles has its hall's menu.
             await GetMenu();
-            List<RestTables.Item> _xTabel = null;
+            List<RestTables.Item> tables = null;
             clsResult R = await clsResult.Object(enUrlCommand.Tables, Instance.SelectedHall.ID.ToString());
 
             if (!R.Successed)
@@ -98,17 +98,17 @@ namespace LANTADEX.Pages
 
             else
             {
-                _xTabel = RestTables.Instance(R.Items);
+                tables = RestTables.Instance(R.Items);
 
             }
             // The tiles are cleared on every answer, so on failure or an empty result no earlier
             // hall's tiles stay on screen.
             myFL.Children.Clear();
-            if (_xTabel != null)
+            if (tables != null)
             {
-                if (_xTabel.Count() > 0)
+                if (tables.Count() > 0)
                 {
-                    foreach (RestTables.Item t in _xTabel)
+                    foreach (RestTables.Item t in tables)
                     {
                         Color cr = Color.Black;
                         double w = 0;

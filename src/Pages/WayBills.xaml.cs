@@ -42,15 +42,15 @@ namespace LANTADEX.Pages
 
             if (this.docs == null) return;
 
-            string str = string.Empty;
+            string filter = string.Empty;
             // A null search text is treated as an empty filter.
             if (this.Search.Text == null)
             {
-                str = string.Empty;
+                filter = string.Empty;
             }
             else
             {
-                str = this.Search.Text;
+                filter = this.Search.Text;
             }
             List<MyWayBills.Item> items = new List<MyWayBills.Item>();
             foreach (MyWayBills.Item item in this.docs)
@@ -60,17 +60,17 @@ namespace LANTADEX.Pages
                 // filter every row is kept.
                 if (
                         (
-                            !string.IsNullOrEmpty(str)
+                            !string.IsNullOrEmpty(filter)
                             &&
                             (
-                                !item.WAYBILL_NUMBER.Contains(str) &&
-                                !item.BUYER_TIN.Contains(str) &&
-                                !item.BUYER_NAME.Contains(str) &&
-                                !item.END_ADDRESS.Contains(str)
+                                !item.WAYBILL_NUMBER.Contains(filter) &&
+                                !item.BUYER_TIN.Contains(filter) &&
+                                !item.BUYER_NAME.Contains(filter) &&
+                                !item.END_ADDRESS.Contains(filter)
                             )
                         )
                         &&
-                        !(item.AMOUNT.ToString().Replace(" ", "").Replace(",", "").Contains(str))
+                        !(item.AMOUNT.ToString().Replace(" ", "").Replace(",", "").Contains(filter))
                    )
                 {
                     continue;

@@ -244,18 +244,18 @@ namespace LANTADEX.Popups
 			if (Instance.SelectedHall == null) return;
 			if (Instance.xHall == null) return;
 
-			var ID = Instance.SelectedHall.OrdN;
+			var ord = Instance.SelectedHall.OrdN;
 
 			// A left swipe goes to the next hall by OrdN, a right swipe to the previous one.
-			if (e.Direction == SwipeDirection.Left) ID++;
-			if (e.Direction == SwipeDirection.Right) ID--;
+			if (e.Direction == SwipeDirection.Left) ord++;
+			if (e.Direction == SwipeDirection.Right) ord--;
 
 			// OrdN is treated as 1..Count, so swiping past the first or last hall does nothing.
-			if (ID < 1 || ID > Instance.xHall.Count()) return;
+			if (ord < 1 || ord > Instance.xHall.Count()) return;
 
 			foreach (var h in Instance.xHall)
 			{
-				if (ID == h.OrdN)
+				if (ord == h.OrdN)
 				{
 					Instance.SelectedHall = h;
 					Title = h.HallName;

@@ -46,10 +46,10 @@ namespace LANTADEX.Popups
 
             String MyIp = "";
             String myHost = Dns.GetHostName();
-            foreach (System.Net.IPAddress adress in Dns.GetHostAddresses(myHost))
+            foreach (System.Net.IPAddress address in Dns.GetHostAddresses(myHost))
             {
                 // MapToIPv4 turns IPv4-mapped IPv6 addresses into dotted form.
-                MyIp += adress.MapToIPv4().ToString() + Environment.NewLine;
+                MyIp += address.MapToIPv4().ToString() + Environment.NewLine;
             }
             // Drops the trailing newline so the list ends on the last address; an empty list stays
             // empty.
