@@ -43,7 +43,7 @@ namespace LANTADEX
                 return true;
             }
 
-            bool result = await PIN.ConfirmConferenceAttendance(null);
+            bool result = await PIN.Confirm(null);
             return result;
 
         }

@@ -451,7 +451,7 @@ namespace LANTADEX.Pages
             Instance.xTemp.Add("H", Instance.SelectedHall.ID.ToString());
             Instance.xTemp.Add("T", this.myTable.ID.ToString());
             Instance.xTemp.Add("D", this.myTable.HeaderID.ToString());
-            await Popups.RestTableInfo.ConfirmConferenceAttendance(Navigation);
+            await Popups.RestTableInfo.Confirm(Navigation);
         }
 
         private async void btnCloseOrder_Clicked(object sender, EventArgs e)
@@ -462,7 +462,7 @@ namespace LANTADEX.Pages
             Instance.xTemp.Add("A", myOrder.Total().ToString());
             Instance.xTemp.Add("C", Boolean.TrueString);
             Instance.xTemp.Add("K", Convert.ToBoolean(this.myTable.CustAccID > 0).ToString());
-            var result = await LANTADEX.Popups.Payments.ConfirmConferenceAttendance(Navigation);
+            var result = await LANTADEX.Popups.Payments.Confirm(Navigation);
 
             if (!result)
                 return;
@@ -518,7 +518,7 @@ namespace LANTADEX.Pages
         {
             Instance.xTemp.Clear();
             Instance.xTemp.Add("FormType", "forChange");
-            var result = await LANTADEX.Popups.RestHallBrowse.ConfirmConferenceAttendance(Navigation);
+            var result = await LANTADEX.Popups.RestHallBrowse.Confirm(Navigation);
 
             if (!result)
                 return;
@@ -560,7 +560,7 @@ namespace LANTADEX.Pages
             // Reuses the quantity editor popup in Step 5 for a whole-number percent; Sale holds
             // that percent, and Discount() returns the amount.
             Instance.xTemp.Add("Quantity", myOrder.Sale.ToString());
-            var result = await Popups.RestGoodsInfo.ConfirmConferenceAttendance(Navigation);
+            var result = await Popups.RestGoodsInfo.Confirm(Navigation);
 
             if (!result)
                 return;
@@ -619,7 +619,7 @@ namespace LANTADEX.Pages
             Instance.xTemp.Clear();
             Instance.xTemp.Add("TableID", this.myTable.ID.ToString());
             Instance.xTemp.Add("FormType", "forMove");
-            var result = await Popups.RestHallBrowse.ConfirmConferenceAttendance(Navigation);
+            var result = await Popups.RestHallBrowse.Confirm(Navigation);
 
             if (!result)
                 return;
@@ -661,7 +661,7 @@ namespace LANTADEX.Pages
             // The total is truncated to an integer for display, so fractional quantities can be
             // shown inaccurately.
             Instance.xTemp.Add("Quantity", Convert.ToInt32(totalQuantity).ToString());
-            var result = await Popups.RestGoodsInfo.ConfirmConferenceAttendance(Navigation);
+            var result = await Popups.RestGoodsInfo.Confirm(Navigation);
 
             if (!result)
                 return;
@@ -965,7 +965,7 @@ namespace LANTADEX.Pages
                     Instance.xTemp.Add((++lnId).ToString(), ln);
                 }
 
-                var result = await LANTADEX.Popups.PrintPreview.ConfirmConferenceAttendance(Navigation);
+                var result = await LANTADEX.Popups.PrintPreview.Confirm(Navigation);
                 return;
             }
 
@@ -1097,7 +1097,7 @@ namespace LANTADEX.Pages
 
         async void btnCustomer_Clicked(object sender, EventArgs e)
         {
-            var result = await Popups.Customers.ConfirmConferenceAttendance(Navigation);
+            var result = await Popups.Customers.Confirm(Navigation);
 
             if (!result)
                 return;

@@ -283,16 +283,16 @@ namespace LANTADEX.Pages
                     case enUserForms.SaleRetail:
                         butt = btnSale;
                         break;
-                    case enUserForms.SaleOrderX:
+                    case enUserForms.Order:
                         butt = btnOrder;
                         break;
-                    case enUserForms.SaleOrder:
+                    case enUserForms.Return:
                         butt = btnReturn;
                         break;
-                    case enUserForms.PaymentInYen:
+                    case enUserForms.Payment:
                         butt = btnPay;
                         break;
-                    case enUserForms.DocDate:
+                    case enUserForms.DocList:
                         butt = btnTurn;
                         break;
                     case enUserForms.Prices:
@@ -313,7 +313,7 @@ namespace LANTADEX.Pages
                     case enUserForms.GoodsList:
                         butt = btnGoodsList;
                         break;
-                    case enUserForms.C21:
+                    case enUserForms.Inventar:
                         butt = btnInventar;
                         break;
                     case enUserForms.Chat:

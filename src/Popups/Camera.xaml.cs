@@ -29,7 +29,7 @@ namespace LANTADEX.Popups
             Navigation.PopPopupAsync().ConfigureAwait(false);
         }
 
-        public static async Task<bool> ConfirmConferenceAttendance(INavigation navigation)
+        public static async Task<bool> Confirm(INavigation navigation)
         {
 
             var completionSource = new TaskCompletionSource<bool>();

@@ -40,7 +40,7 @@ namespace LANTADEX.Popups
             BindData();
         }
 
-        public static async System.Threading.Tasks.Task<bool> ConfirmConferenceAttendance(INavigation navigation)
+        public static async System.Threading.Tasks.Task<bool> Confirm(INavigation navigation)
         {
             var completionSource = new System.Threading.Tasks.TaskCompletionSource<bool>();
 

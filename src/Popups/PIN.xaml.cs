@@ -42,7 +42,7 @@ namespace LANTADEX.Popups
             }
         }
 
-        public static async Task<bool> ConfirmConferenceAttendance(INavigation navigation)
+        public static async Task<bool> Confirm(INavigation navigation)
         {
             var completionSource = new System.Threading.Tasks.TaskCompletionSource<bool>();
 

@@ -19,7 +19,7 @@ namespace LANTADEX.Popups
             InitializeComponent();
             this.setResultAction = setResultAction;
         }
-        public static async Task<bool> ConfirmConferenceAttendance(INavigation navigation)
+        public static async Task<bool> Confirm(INavigation navigation)
         {
             var completionSource = new TaskCompletionSource<bool>();
             // The popup completes the task through this callback; until a button calls it, the

@@ -33,7 +33,7 @@ namespace LANTADEX.Popups
             Navigation.PopPopupAsync().ConfigureAwait(false);
         }
 
-        public static async Task<bool> ConfirmConferenceAttendance(INavigation navigation)
+        public static async Task<bool> Confirm(INavigation navigation)
         {
             var completionSource = new System.Threading.Tasks.TaskCompletionSource<bool>();
 

@@ -40,7 +40,7 @@ namespace LANTADEX.Popups
 			InitializeComponent();
 			this.setResultAction = setResultAction;
 		}
-		public static async Task<bool> ConfirmConferenceAttendance(INavigation navigation)
+		public static async Task<bool> Confirm(INavigation navigation)
 		{
 			var completionSource = new TaskCompletionSource<bool>();
 			var popup = new RestGoodsInfo((bool didConfirm) =>

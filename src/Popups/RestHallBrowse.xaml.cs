@@ -77,7 +77,7 @@ namespace LANTADEX.Popups
 		/// FormType and TableID are read before the popup is built because GetTables reads these
 		/// static fields.
 		/// </summary>
-		public static async Task<bool> ConfirmConferenceAttendance(INavigation navigation)
+		public static async Task<bool> Confirm(INavigation navigation)
 		{
 			var completionSource = new TaskCompletionSource<bool>();
 			Instance.xTemp.TryGetValue("FormType", out formType);

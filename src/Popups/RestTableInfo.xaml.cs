@@ -36,7 +36,7 @@ namespace LANTADEX.Popups
 		/// Returns only after one of the click handlers passes the choice through the callback;
 		/// until then the awaiting caller stays suspended.
 		/// </summary>
-		public static async Task<bool> ConfirmConferenceAttendance(INavigation navigation)
+		public static async Task<bool> Confirm(INavigation navigation)
 		{
 			var completionSource = new TaskCompletionSource<bool>();
             var popup = new RestTableInfo(didConfirm =>
