@@ -86,8 +86,7 @@ namespace LANTADEX
         {
             get
             {
-                int i = Convert.ToInt32(User.UserTypeID);
-                return (enUserType)i;
+                return (enUserType)User.UserTypeID;
             }
         }
 

@@ -66,14 +66,14 @@ namespace LANTADEX.Classes
                     this.CatID = x.GetElementsByTagName("CatID").Item(0).InnerText;
                     this.CatName = x.GetElementsByTagName("CatName").Item(0).InnerText;                    
                     str = x.GetElementsByTagName("Printer").Item(0).InnerText;
-                    this.Address = str.Split(Convert.ToChar(","))[0];
+                    this.Address = str.Split(',')[0];
                 }
                 catch 
                 {
                 }
                 try
                 {
-                    this.Port = Convert.ToInt32(str.Split(Convert.ToChar(","))[1]);
+                    this.Port = Convert.ToInt32(str.Split(',')[1]);
                 }
                 catch 
                 {

@@ -300,7 +300,7 @@ namespace LANTADEX.Pages
             goodsList = new List<Classes.MyGoods.Item>();
             // A PriceListID of 0 keeps the prices from the source list and skips the price-list
             // lookup.
-            int priceID = Convert.ToInt32(Instance.SelectedBuyPoint.PriceListID);
+            int priceID = Instance.SelectedBuyPoint.PriceListID;
             foreach (Classes.MyGoods.Item g in listFrom)
             {
                 // Each item is cloned, so changing prices or quantities here does not touch the

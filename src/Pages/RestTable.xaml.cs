@@ -461,7 +461,7 @@ namespace LANTADEX.Pages
             // which puts the chosen pay type back into xTemp under "P".
             Instance.xTemp.Add("A", myOrder.Total().ToString());
             Instance.xTemp.Add("C", Boolean.TrueString);
-            Instance.xTemp.Add("K", Convert.ToBoolean(this.myTable.CustAccID > 0).ToString());
+            Instance.xTemp.Add("K", (this.myTable.CustAccID > 0).ToString());
             var result = await LANTADEX.Popups.Payments.Confirm(Navigation);
 
             if (!result)
@@ -786,9 +786,9 @@ namespace LANTADEX.Pages
             String amount = "ჯამი".PadLeft(7);
 
             Decimal total = 0;
-            Char sp = Convert.ToChar(" ");
+            Char sp = ' ';
 
-            String line = "".PadLeft(48, Convert.ToChar("-"));
+            String line = "".PadLeft(48, '-');
 
             if (!String.IsNullOrEmpty(title))
             {
@@ -800,7 +800,7 @@ namespace LANTADEX.Pages
             // ESC E 1 / ESC E 0 switch bold on and off; ESC - 1 / ESC - 0 switch underline on and
             // off.
             linesToPrint.Add("\u001BE\x01" + Instance.User.OrgName + "\u001BE\x00");
-            linesToPrint.Add("ქვითარი: ".PadRight(10, sp) + "\x1B-\x01" + this.myOrder.HeaderID.ToString().PadLeft(7, Convert.ToChar("0")) + "\x1B-\x00");
+            linesToPrint.Add("ქვითარი: ".PadRight(10, sp) + "\x1B-\x01" + this.myOrder.HeaderID.ToString().PadLeft(7, '0') + "\x1B-\x00");
             linesToPrint.Add("მისამართი: ".PadRight(10, sp) + Instance.User.OrgAddress);
             linesToPrint.Add("თარიღი: ".PadRight(10, sp) + DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss"));
             linesToPrint.Add("მიმტანი: ".PadRight(10, sp) + Instance.User.ManagerName);
@@ -909,8 +909,8 @@ namespace LANTADEX.Pages
 
             List<String> linesToPrint = new List<String>();
 
-            Char sp = Convert.ToChar(" ");
-            String line = "".PadLeft(48, Convert.ToChar("-"));
+            Char sp = ' ';
+            String line = "".PadLeft(48, '-');
 
             if (!String.IsNullOrEmpty(title))
             {
@@ -1010,14 +1010,14 @@ namespace LANTADEX.Pages
                 foreach (String txt in linesToPrint)
                 {
                     outputList.AddRange(Encoding.UTF8.GetBytes(Instance.ToLatin(txt)));
-                    outputList.Add(Convert.ToByte(0x0A));
+                    outputList.Add(0x0A);
                 }
 
-                outputList.Add(Convert.ToByte(0x0A));
-                outputList.Add(Convert.ToByte(0x0A));
-                outputList.Add(Convert.ToByte(0x0A));
-                outputList.Add(Convert.ToByte(0x0A));
-                outputList.Add(Convert.ToByte(0x0A));
+                outputList.Add(0x0A);
+                outputList.Add(0x0A);
+                outputList.Add(0x0A);
+                outputList.Add(0x0A);
+                outputList.Add(0x0A);
 
                 string GS = Convert.ToString((char)(29));
                 string ESC = Convert.ToString((char)(27));

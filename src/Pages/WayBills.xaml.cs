@@ -38,7 +38,7 @@ namespace LANTADEX.Pages
         {
             // Clearing first means a failed load or null docs leaves the list empty rather than
             // showing the previous period.
-            this.ListViewD.ItemsSource = (List<MyWayBills.Item>)null;
+            this.ListViewD.ItemsSource = null;
 
             if (this.docs == null) return;
 
@@ -77,7 +77,7 @@ namespace LANTADEX.Pages
                 }
                 items.Add(item);
             }
-            this.ListViewD.ItemsSource = (List<MyWayBills.Item>)items;
+            this.ListViewD.ItemsSource = items;
             this.SetTotals();
         }
         private void SetTotals()

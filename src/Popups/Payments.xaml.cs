@@ -67,7 +67,7 @@ namespace LANTADEX.Popups
             if (btnU.IsVisible) btnU.IsEnabled = !Convert.ToBoolean(PAmount);
             if (btnK.IsVisible) btnK.IsEnabled = !Convert.ToBoolean(PAmount);
             // Cash closes the bill only when the amount received covers the amount due.
-            btnC.IsEnabled = Convert.ToBoolean(PAmount >= amount);
+            btnC.IsEnabled = PAmount >= amount;
         }
         private void btnC_Clicked(object sender, EventArgs e)
         {
