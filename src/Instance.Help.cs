@@ -43,8 +43,7 @@ namespace LANTADEX
                 return true;
             }
 
-            bool result = await PIN.Confirm(null);
-            return result;
+            return await PIN.Confirm(null);
 
         }
 
@@ -78,8 +77,7 @@ namespace LANTADEX
 
         public static async Task<bool> Ask(string question)
         {
-            bool answer = await RootPage.DisplayAlert("კითხვა", question, "კი", "არა");
-            return answer;
+            return await RootPage.DisplayAlert("კითხვა", question, "კი", "არა");
         }
 
         public static LANTADEX.enUserType UserType

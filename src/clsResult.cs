@@ -22,14 +22,12 @@ public class clsResult
 
     public static async Task<clsResult> Object(LANTADEX.enUrlCommand iud)
     {
-        clsResult r = await Object(iud, string.Empty).ConfigureAwait(false);
-        return r;
+        return await Object(iud, string.Empty).ConfigureAwait(false);
     }
 
     public static async Task<clsResult> Object(LANTADEX.enUrlCommand iud, string p)
     {
-        clsResult r = await Object(iud, p, new Dictionary<string, string>()).ConfigureAwait(false);
-        return r;
+        return await Object(iud, p, new Dictionary<string, string>()).ConfigureAwait(false);
     }
 
     public static async Task<clsResult> Object(LANTADEX.enUrlCommand iud, string p, Dictionary<string, string> x)

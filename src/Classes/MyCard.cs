@@ -12,8 +12,7 @@ namespace LANTADEX.Classes
         /// </summary>
         public static List<Item> Instance(object json)
         {
-            List<Item> item = JsonConvert.DeserializeObject<List<Item>>(json.ToString());
-            return item;
+            return JsonConvert.DeserializeObject<List<Item>>(json.ToString());
         }
 
         public class Item

@@ -22,7 +22,6 @@ namespace LANTADEX.Classes
                 {
                     try
                     {
-                        var img = new Image();
                         Stream strm = new MemoryStream(Avator);
                         return ImageSource.FromStream(() => { return strm; });
                     }

@@ -115,8 +115,7 @@ namespace LANTADEX.Classes
                 {
                     // In "# ##0.###" the space is a literal character, not the culture's group
                     // separator.
-                    string x = this.QuantityR == decimal.Zero ? "" : this.QuantityR.ToString("# ##0.###") + " " + this.UnitName + "   ";
-                    return x;
+                    return this.QuantityR == decimal.Zero ? "" : this.QuantityR.ToString("# ##0.###") + " " + this.UnitName + "   ";
                 }
             }
             public string QuantityInString
@@ -142,8 +141,7 @@ namespace LANTADEX.Classes
                 get
                 {
                     // At least two and up to six decimals; zero price shows blank.
-                    string x = this.Price == decimal.Zero ? "" : this.Price.ToString("0.00####") + " ₾   ";
-                    return x;
+                    return this.Price == decimal.Zero ? "" : this.Price.ToString("0.00####") + " ₾   ";
                 }
             }
             public string AmountString
@@ -153,8 +151,7 @@ namespace LANTADEX.Classes
                     // Computed from QuantityR × Price, not the stored Amount, rounded half away
                     // from zero, e.g. 3 × 1.235 = 3.705 gives "3.71 ₾".
                     if (this.QuantityR == decimal.Zero || this.Price == decimal.Zero) return string.Empty;
-                    string x = Math.Round(this.QuantityR * this.Price, 2, MidpointRounding.AwayFromZero).ToString("N2") + " ₾   ";
-                    return x;
+                    return Math.Round(this.QuantityR * this.Price, 2, MidpointRounding.AwayFromZero).ToString("N2") + " ₾   ";
                 }
             }
             /// <summary>

@@ -17,8 +17,7 @@ namespace LANTADEX.Classes
                 {
                     // Always exactly two decimals here; a zero price shows blank. The trailing
                     // spaces pad the label.
-                    string x = this.Price == decimal.Zero ? "" : this.Price.ToString("0.00") + " ₾   ";
-                    return x;
+                    return this.Price == decimal.Zero ? "" : this.Price.ToString("0.00") + " ₾   ";
                 }
             }
             public string BarCodeString

@@ -57,8 +57,7 @@ namespace LANTADEX.Classes
             {
                 // The space in "# ##0.###" is literal, not a culture group separator. Zero
                 // quantity shows blank.
-                string x = this.Quantity == decimal.Zero ? "" : this.Quantity.ToString("# ##0.###") + " " + this.UnitName + "   ";
-                return x;
+                return this.Quantity == decimal.Zero ? "" : this.Quantity.ToString("# ##0.###") + " " + this.UnitName + "   ";
             }
         }
         public string PriceString
@@ -66,8 +65,7 @@ namespace LANTADEX.Classes
             get
             {
                 // At least two and up to six decimals; zero price shows blank.
-                string x = this.Price == decimal.Zero ? "" : this.Price.ToString("0.00####") + " ₾   ";
-                return x;
+                return this.Price == decimal.Zero ? "" : this.Price.ToString("0.00####") + " ₾   ";
             }
         }
     }

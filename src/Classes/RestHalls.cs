@@ -47,9 +47,7 @@ namespace LANTADEX.Classes
             /// </summary>
             public Printer DefaultPrinter()
             {
-                var r = this.HallPrinters().FirstOrDefault(i => i.CatID == "0");
-                if (r == null) return null;
-                else return r;
+                return this.HallPrinters().FirstOrDefault(i => i.CatID == "0");
             }
         }
         public class Printer

@@ -22,8 +22,7 @@ namespace LANTADEX.Classes
             {
                 get
                 {
-                    string x = this.Price == decimal.Zero ? "" : this.Price.ToString("N2") + " ₾   ";
-                    return x;
+                    return this.Price == decimal.Zero ? "" : this.Price.ToString("N2") + " ₾   ";
                 }
             }
             /// <summary>

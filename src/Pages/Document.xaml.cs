@@ -425,8 +425,6 @@ namespace LANTADEX.Pages
             if (DocType == enDocType.Return) _ListB = ((DicItem)ReturnReason.SelectedItem).ID.ToString();
             if (DocType != enDocType.Return) _StatusA = ((DicItem)PayTypeID.SelectedItem).ID.ToString();
 
-            List<ObjDocItem> Items = new List<ObjDocItem>();
-
             string _Goods = string.Empty;
 
             // Goods travel as one tagged string: {{d}} wraps the whole list, {{i}} wraps each
@@ -537,7 +535,6 @@ namespace LANTADEX.Pages
             l = l.Replace(">", "|");
 
             string[] rows = new string[] { "~" };
-            string[] cols = new string[] { "|" };
 
             List<DicItem> list = new List<DicItem>();
 
@@ -570,7 +567,6 @@ namespace LANTADEX.Pages
             l = l.Replace(">", "|");
 
             string[] rows = new string[] { "~" };
-            string[] cols = new string[] { "|" };
 
             List<DicItem> list = new List<DicItem>();
 

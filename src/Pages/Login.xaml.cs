@@ -23,8 +23,7 @@ namespace LANTADEX.Pages
             AppPublished.Text = Instance.AppPublished();
             NavigationPage.SetHasNavigationBar(this, false);
 
-            string imeiText = string.Empty;
-            imeiText = ImeiRead();
+            string imeiText = ImeiRead();
 
             if (string.IsNullOrEmpty(imeiText) && Device.RuntimePlatform != "UWP")
             {
@@ -98,8 +97,6 @@ namespace LANTADEX.Pages
             myProgress.IsVisible = true;
             Instance.TaxID = TaxID.Text;
             Instance.IMEI = Imei.Text;
-            //for loader
-            ActivityIndicator indicator = new ActivityIndicator() { IsRunning = true };
             try
             {
                 // სერვერთან კონეთქვავს ამყარება
@@ -166,8 +163,7 @@ namespace LANTADEX.Pages
             }
             Instance.User = MyUser.Instance(R.Items);
 
-            bool result = false;
-            result = await Instance.CheckPIN();
+            bool result = await Instance.CheckPIN();
             if (!result) throw new Exception(string.Empty);
             return true;
         }
@@ -226,9 +222,7 @@ namespace LANTADEX.Pages
         private void ImeiSave(string imei) => Instance.PropSave("IMEI", imei);
         private string ImeiRead()
         {
-            string result = Instance.PropRead("IMEI");
-
-            return result;
+            return Instance.PropRead("IMEI");
         }
 
         private static string ServiceHost(string url)
@@ -262,10 +256,7 @@ namespace LANTADEX.Pages
         }
         private async void OnServiceUrlTapped(object sender, System.EventArgs e)
         {
-            var linkLabel = (Label)sender;
-            string input = string.Empty;
-
-            input = await DisplayPromptAsync("სერვერის მისამართი", "", "OK", "Cancel", "მიუთითეთ სასურველი მისამართი", -1, null, Instance.ServiceDomain);
+            string input = await DisplayPromptAsync("სერვერის მისამართი", "", "OK", "Cancel", "მიუთითეთ სასურველი მისამართი", -1, null, Instance.ServiceDomain);
             if (input == null) return;
             if (input.IndexOf("?") >= 0) input = input.Substring(0, input.IndexOf("?"));
             Instance.PropSave("UserServiceUrl", input);

@@ -263,7 +263,6 @@ namespace LANTADEX.Pages
                     
                     if (v != null)
                         File.WriteAllBytes(file, v.Photo);
-                    v = null;
                 }
                 await myProgress.ProgressTo(prgr, 150, Easing.Linear);
                 prgr += step;

@@ -405,8 +405,7 @@ namespace LANTADEX.Pages
             // Disabled first so a second tap cannot send the same new rows twice while Save is
             // awaited; it is re-enabled only on failure.
             this.btnSave.IsEnabled = false;
-            Boolean result = false;
-            result = await Save();
+            Boolean result = await Save();
             if (result)
             {
                 // Kitchen tickets are printed only after the server accepted the save; they cover
@@ -467,9 +466,8 @@ namespace LANTADEX.Pages
             if (!result)
                 return;
 
-            Boolean r = false;
             // Pending rows are saved before closing so the server closes the full order.
-            r = await Save();
+            Boolean r = await Save();
             if (!r)
                 return;
 
@@ -878,9 +876,7 @@ namespace LANTADEX.Pages
                     }
                 }
 
-                LANTADEX.Classes.RestHalls.Printer curPrinter = null;
-
-                curPrinter = Instance.SelectedHall.HallPrinters().FirstOrDefault(i => Instance.ToLatin(i.CatName) == category);
+                LANTADEX.Classes.RestHalls.Printer curPrinter = Instance.SelectedHall.HallPrinters().FirstOrDefault(i => Instance.ToLatin(i.CatName) == category);
 
                 // A category with no printer, or no printer address, is skipped; later categories
                 // are still printed.
@@ -965,7 +961,7 @@ namespace LANTADEX.Pages
                     Instance.xTemp.Add((++lnId).ToString(), ln);
                 }
 
-                var result = await LANTADEX.Popups.PrintPreview.Confirm(Navigation);
+                await LANTADEX.Popups.PrintPreview.Confirm(Navigation);
                 return;
             }
 

@@ -87,8 +87,7 @@ namespace LANTADEX.Pages
 
             if (this.docs == null) return;
 
-            decimal tot;
-            tot = 0;
+            decimal tot = 0;
             int n = 0;
             // Totals come from the filtered ItemsSource, not from docs, so the footer follows the
             // search text. Example: two visible rows of 10.50 and 4.25 give "2" and "14.75".
