@@ -82,7 +82,7 @@ namespace Server
             var buyPoint = BuyPoint(r.Int("BuyPointID"));
             decimal amount = r.Dec("Amount");
             if (amount <= 0) throw new RefusedException("თანხა არ არის მითითებული");
-            var doc = AddDocument(r, 4, (int)buyPoint["BuyPointID"]);
+            var doc = AddDocument(r, (int)enDocType.Payment, (int)buyPoint["BuyPointID"]);
             doc["Amount"] = amount;
             doc["Commited"] = true;
             buyPoint["Saldo"] = (decimal)buyPoint["Saldo"] - amount;

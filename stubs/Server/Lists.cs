@@ -12,7 +12,8 @@ namespace Server
     {
         private static readonly Dictionary<int, string> DocTypeNames = new Dictionary<int, string>
         {
-            [1] = "რეალიზაცია", [2] = "შეკვეთა", [3] = "დაბრუნება", [4] = "გადახდა", [114] = "საწყობიდან მიღება"
+            [(int)enDocType.Sale] = "რეალიზაცია", [(int)enDocType.Order] = "შეკვეთა", [(int)enDocType.Return] = "დაბრუნება",
+            [(int)enDocType.Payment] = "გადახდა", [114] = "საწყობიდან მიღება"
         };
 
         private void RegisterLists()
@@ -56,8 +57,8 @@ namespace Server
         {
             int type = r.Int("DocTypeID"), buyPointID = r.Int("BuyPointID"), period = r.Int("PeriodTypeID");
             var docs = Table("Documents").Where(d => (string)d["TaxID"] == r.TaxID && InPeriod((DateTime)d["FormDate"], period)
-                && (int)d["DocTypeID"] <= 4 && (buyPointID == 0 || (int)d["BuyPointID"] == buyPointID)
-                && (type == 106 ? (int)d["DocTypeID"] == 1 && (int)d["UserId"] == (int)r.User["UserId"] : type == 0 || (int)d["DocTypeID"] == type));
+                && (int)d["DocTypeID"] <= (int)enDocType.Payment && (buyPointID == 0 || (int)d["BuyPointID"] == buyPointID)
+                && (type == 106 ? (int)d["DocTypeID"] == (int)enDocType.Sale && (int)d["UserId"] == (int)r.User["UserId"] : type == 0 || (int)d["DocTypeID"] == type));
             int n = 0;
             return Rows(docs.Select(d =>
             {

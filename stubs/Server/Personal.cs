@@ -70,7 +70,7 @@ namespace Server
         {
             DateTime today = DateTime.Today;
             int daysLeft = DateTime.DaysInMonth(today.Year, today.Month) - today.Day + 1;
-            var sales = Table("Documents").Where(d => (string)d["TaxID"] == r.TaxID && (int)d["UserId"] == (int)r.User["UserId"] && (int)d["DocTypeID"] == 1
+            var sales = Table("Documents").Where(d => (string)d["TaxID"] == r.TaxID && (int)d["UserId"] == (int)r.User["UserId"] && (int)d["DocTypeID"] == (int)enDocType.Sale
                 && ((DateTime)d["FormDate"]).Year == today.Year && ((DateTime)d["FormDate"]).Month == today.Month).SelectMany(d => d["Lines"]).ToList();
             return Rows(r.Org(Data)["Targets"].Where(t => (int)t["UserId"] == (int)r.User["UserId"]).Select(t =>
             {
