@@ -147,14 +147,14 @@ namespace LANTADEX.Pages
                         a.Children.Add(a1);
                         StackLayout a2 = new StackLayout();
                         a2.VerticalOptions = LayoutOptions.End;
-                        String ss = t.UserName;
+                        String waiter = t.UserName;
                         if (Instance.User.UIL == 1)
-                            ss = Instance.ToLatin(ss);
+                            waiter = Instance.ToLatin(waiter);
                         // Names longer than 18 characters are cut to 16 plus "...". A 25-character
                         // name shows as 19 characters.
-                        if (ss != null && ss.Length > 18)
-                            ss = ss.Substring(0, 16) + "...";
-                        a2.Children.Add(new Label { Text = ss, HorizontalTextAlignment = TextAlignment.Center });
+                        if (waiter != null && waiter.Length > 18)
+                            waiter = waiter.Substring(0, 16) + "...";
+                        a2.Children.Add(new Label { Text = waiter, HorizontalTextAlignment = TextAlignment.Center });
                         a.Children.Add(a2);
                     }
                 }

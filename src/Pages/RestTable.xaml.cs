@@ -967,22 +967,22 @@ namespace LANTADEX.Pages
 
             try
             {
-                Ping p1 = new Ping();
-                Int32 c1 = 0;
-                // Only one ping is sent; the three checks test the same reply, so c1 is either 0
-                // or 3.
-                PingReply P1R = p1.Send(printer.Address);
+                Ping ping = new Ping();
+                Int32 successes = 0;
+                // Only one ping is sent; the three checks test the same reply, so successes is
+                // either 0 or 3.
+                PingReply reply = ping.Send(printer.Address);
 
-                if (P1R.Status.ToString().Equals("Success"))
-                    c1++;
+                if (reply.Status.ToString().Equals("Success"))
+                    successes++;
 
-                if (P1R.Status.ToString().Equals("Success"))
-                    c1++;
+                if (reply.Status.ToString().Equals("Success"))
+                    successes++;
 
-                if (P1R.Status.ToString().Equals("Success"))
-                    c1++;
+                if (reply.Status.ToString().Equals("Success"))
+                    successes++;
 
-                if (c1 == 0)
+                if (successes == 0)
                     throw new Exception("ვერ ხერხხდება პრინტრის ინიციალიზაცია");
             }
             catch (Exception E)
